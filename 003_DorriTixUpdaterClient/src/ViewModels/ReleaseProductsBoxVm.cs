@@ -1,0 +1,32 @@
+using DorriTix.Updater.Client.Abstractions;
+using DorriTix.Updater.Client.Services.Abstractions;
+using DorriTix.Updater.Client.Services.Enums;
+using DorriTix.Updater.Client.Services.Models;
+using JalmeTra.Updater.Dto.Versions;
+
+namespace DorriTix.Updater.Client.ViewModels;
+
+public class ReleaseProductsBoxVm : ProductsBoxVmBase
+{
+    public override ProductState ProductState => ProductState.Release;
+    
+    public ReleaseProductsBoxVm(IToolsRemoteObserver toolRemoteObserver, IServiceProvider serviceProvider) : base(toolRemoteObserver, serviceProvider)
+    {
+    }
+    
+    /// <summary>
+    /// Deprecated versions stay visible on the stable channel alongside releases, so installed old
+    /// versions are still listed.
+    /// </summary>
+    protected override Func<VersionInfo, bool> GetToolVersionsFilter() => v => v.VersionType switch
+    {
+        VersionType.Release => true,
+        VersionType.Deprecated => true,
+        _ => false
+    };
+    
+    /// <summary>
+    /// Extensions are excluded here; they appear only on the test channel.
+    /// </summary>
+    protected override Func<ToolInfo, bool> GetToolFilter() => t => t.ToolType == ToolType.GalleryTool;
+}

@@ -1,0 +1,58 @@
+using DynamicData;
+using DynamicData.Binding;
+using DynamicData.Kernel;
+using Microsoft.Extensions.Configuration;
+using DorriTix.Updater.Client.Services.Abstractions;
+using DorriTix.Updater.Client.Services.Extensions;
+using DorriTix.Updater.Client.Services.Models;
+using ReactiveUI;
+using ReactiveUI.Fody.Helpers;
+using System;
+using System.Collections.ObjectModel;
+using System.Reactive.Linq;
+using System.Windows;
+
+namespace DorriTix.Updater.Client.ViewModels;
+
+/// <summary>
+/// Progress entries live in a cache keyed by name, and product boxes live in a list; both are bound
+/// to read-only collections for the view.
+/// </summary>
+public class UpdaterBoxVm : ReactiveObject
+{
+    private readonly SourceList<ProductsBoxVmBase> _productBoxes = new();
+    /// <summary>
+    /// Stays null until ConnectSourceToUiCollections runs, because Bind assigns it through its out
+    /// parameter.
+    /// </summary>
+    private ReadOnlyObservableCollection<ProductsBoxVmBase> _productBoxesCollection = null!;
+    /// <summary>
+    /// Keyed by Name, so adding a ProgressInfo with an existing name replaces that entry instead of
+    /// adding a second one.
+    /// </summary>
+    private readonly SourceCache<ProgressInfo, string> _progressApps = new(x => x.Name);
+    private ReadOnlyObservableCollection<ProgressInfo> _progressAppsCollection = null!;
+
+    /// <summary>
+    /// Starts true, so the view reports loading until the tools have been loaded.
+    /// </summary>
+    [Reactive] public bool IsToolsLoading { get; private set; } = true;
+
+    [Reactive] public ProductsBoxVmBase? SelectedProductsBox { get; set; }
+    
+    public ReadOnlyObservableCollection<ProgressInfo> ProgressApps => _progressAppsCollection;
+    public ReadOnlyObservableCollection<ProductsBoxVmBase> ProductBoxes => _productBoxesCollection;
+
+    private void ConnectSourceToUiCollections()
+    {
+        _progressApps.Connect()
+            .Bind(out _progressAppsCollection)
+            .ObserveOn(RxApp.MainThreadScheduler)
+            .Subscribe();
+
+        _productBoxes.Connect()
+            .Bind(out _productBoxesCollection)
+            .ObserveOn(RxApp.MainThreadScheduler)
+            .Subscribe();
+    }
+}

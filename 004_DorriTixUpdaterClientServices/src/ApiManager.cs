@@ -1,0 +1,91 @@
+using JalmeTra.Updater.Dto;
+using JalmeTra.Updater.Sdk;
+using DorriTix.Updater.Client.Services.Abstractions;
+using DorriTix.Updater.Client.Services.Extensions;
+using Dto = JalmeTra.Updater.Dto;
+using Enums = JalmeTra.Updater.Sdk.Enums;
+
+namespace DorriTix.Updater.Client.Services;
+
+/// <summary>
+/// Resolves ToolsApi from the provider on every call rather than holding one instance, so each
+/// request gets whatever lifetime the container gives it.
+/// </summary>
+public class ApiManager : IApiManager
+{
+    private IServiceProvider _serviceProvider;
+
+    public ApiManager(IServiceProvider serviceProvider)
+    {
+        _serviceProvider = serviceProvider;
+    }
+
+    public async Task<List<Enums.Role>> GetUserRoles(string searchPattern)
+    {
+        var usersResponse = await _serviceProvider.GetServiceOrThrow<ToolsApi>().Users
+            .GetUserRoles(new SearchDataQueryDto {Search = searchPattern });
+        return usersResponse;
+    }
+
+    public async Task AddRolesToUsers(ICollection<string> emails, string role)
+    {
+        var roleDto = await GetRoleId(role);
+
+        await _serviceProvider.GetServiceOrThrow<ToolsApi>().Users.AddRoleToUsers(new Dto.Users.UpdateRoleForUsersDto
+        {
+            Emails = emails,
+            RoleId = roleDto
+        });
+    }
+    public async Task RemoveRoleFromUsers(ICollection<string> emails, string role)
+    {
+        var roleDto = await GetRoleId(role);
+
+        await _serviceProvider.GetServiceOrThrow<ToolsApi>().Users.RemoveRoleFromUsers(new Dto.Users.UpdateRoleForUsersDto
+        {
+            Emails = emails,
+            RoleId = roleDto
+        });
+    }
+
+    public async Task<IReadOnlyCollection<Dto.Products.ProductDto>> GetProducts()
+    {
+        var products = await _serviceProvider.GetServiceOrThrow<ToolsApi>().Products
+            .GetAll();
+        return products;
+    }
+    public async Task<IReadOnlyCollection<Dto.Addins.AddinDto>> GetAddins()
+    {
+        var usersResponse = await _serviceProvider.GetServiceOrThrow<ToolsApi>().Addins
+            .GetAll();
+        return usersResponse;
+    }
+
+    public async Task<IReadOnlyCollection<Dto.Versions.VersionDto>> GetVersions(long addinId)
+    {
+        var versions = await _serviceProvider.GetServiceOrThrow<ToolsApi>().Addins
+            .GetVersions(addinId, 0, 200);
+        return versions;
+    }
+
+    /// <summary>
+    /// Searches roles by name and takes the first match; if the search matches several roles,
+    /// whichever the API lists first is used.
+    /// </summary>
+    private async Task<long> GetRoleId(string role)
+    {
+        var roles = await _serviceProvider.GetServiceOrThrow<ToolsApi>().Roles
+                    .Get(new SearchDataQueryDto { Search = role });
+
+        // An empty result throws, so AddRolesToUsers and RemoveRoleFromUsers never call the users
+        // endpoint with an unknown role.
+        if (!roles.Any())
+        {
+            throw new Exception("Роль не найдена");
+        }
+
+        var roleDto = roles.First().Id;
+
+        return roleDto;
+    }
+}

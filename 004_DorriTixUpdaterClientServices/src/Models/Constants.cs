@@ -1,0 +1,28 @@
+namespace DorriTix.Updater.Client.Services.Models;
+
+public static class Constants
+{
+    public const string ProductName = "JalmeTra BOX";
+
+    /// <summary>
+    /// The product name is repeated inline here, so changing ProductName does not update this
+    /// label.
+    /// </summary>
+    public static readonly string UpdateButtonName=$"ОБНОВИТЬ {"JalmeTra BOX".ToUpper()}";
+
+    public const string TesterRole = "Tester";
+
+    public const string AdminRole = "Admin";
+
+    public const char DoubleQuotes = '"';
+
+    /// <summary>
+    /// This is the registry subkey under which installed programs list their uninstall entries.
+    /// </summary>
+    public const string SubKeyInstallTools = @"Software\Microsoft\Windows\CurrentVersion\Uninstall";
+
+    /// <summary>
+    /// This is null when the assembly carries no version.
+    /// </summary>
+    public static readonly string Version = typeof(Constants).Assembly.GetName().Version?.ToString();
+}
