@@ -3,7 +3,7 @@ using JalmeTra.Updater.Sdk;
 using DorriTix.Updater.Client.Services.Abstractions;
 using DorriTix.Updater.Client.Services.Extensions;
 using Dto = JalmeTra.Updater.Dto;
-using Enums = JalmeTra.Updater.Sdk.Enums;
+using SdkEnums = JalmeTra.Updater.Sdk.Enums;
 
 namespace DorriTix.Updater.Client.Services;
 
@@ -20,7 +20,7 @@ public class ApiManager : IApiManager
         _serviceProvider = serviceProvider;
     }
 
-    public async Task<List<Enums.Role>> GetUserRoles(string searchPattern)
+    public async Task<List<SdkEnums.Role>> GetUserRoles(string searchPattern)
     {
         var usersResponse = await _serviceProvider.GetServiceOrThrow<ToolsApi>().Users
             .GetUserRoles(new SearchDataQueryDto {Search = searchPattern });

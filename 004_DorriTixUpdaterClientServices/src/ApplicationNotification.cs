@@ -1,5 +1,6 @@
 using Microsoft.Extensions.Options;
 using Notifications.Wpf.Core;
+using Notifications.Wpf.Core.Controls;
 using DorriTix.Updater.Client.Services.Abstractions;
 using DorriTix.Updater.Client.Services.Models;
 using DorriTix.Updater.Client.Services.Models.Options;
@@ -25,6 +26,15 @@ public class ApplicationNotification : IApplicationNotification
         _notificationOptions = notificationOptions;
         _notificationManager = new NotificationManager(
             applicationSetting.Value.NotificationPosition);
+    }
+
+    /// <summary>
+    /// Notices shown after this call appear at the new corner; those already shown stay where
+    /// they are.
+    /// </summary>
+    public void SetAreaPosition(NotificationPosition position)
+    {
+        _notificationManager = new NotificationManager(position);
     }
 
     /// <summary>

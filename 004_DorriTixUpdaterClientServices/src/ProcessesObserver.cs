@@ -14,9 +14,9 @@ public class ProcessesObserver : IProcessesObserver, IDisposable
     private readonly Dictionary<int, ProcessData> _processes = new();
     private readonly Subject<AppType> _specifiedProcessesExited = new();
     private readonly string[] _processNames = [
-        AppType.DorriTix.GetLabel()!,
-        AppType.JalmeTraBar.GetLabel()!,
-        AppType.BimLabPassport.GetLabel()!];
+        AppType.Revit.GetLabel()!,
+        AppType.Autocad.GetLabel()!,
+        AppType.Navisworks.GetLabel()!];
     private IDisposable? _processesSubscription;
 
     /// <inheritdoc />
@@ -83,8 +83,8 @@ public class ProcessesObserver : IProcessesObserver, IDisposable
             _processes.Remove(processId);
         }
 
-        CheckRunningProcesses(AppType.DorriTix);
-        CheckRunningProcesses(AppType.JalmeTraBar);
+        CheckRunningProcesses(AppType.Revit);
+        CheckRunningProcesses(AppType.Autocad);
     }
 
     private void CheckRunningProcesses(AppType appType)

@@ -119,7 +119,7 @@ public class ToolsRemoteObserver : IToolsRemoteObserver, IDisposable
         // new Version throws on a malformed number, which fails the whole poll.
         return new ToolInfo
         {
-            ToolType = dto.IsExternalTool ? ToolType.External : ToolType.Local,
+            ToolType = dto.IsExternalTool ? ToolType.App : ToolType.Cmd,
             Name = dto.Name,
             Title = dto.Title,
             Description = dto.Description,
@@ -145,12 +145,12 @@ public class ToolsRemoteObserver : IToolsRemoteObserver, IDisposable
                     }).ToArray(),
             //Версия официальная продаваемая
             MasterVersion = versions
-                .Where(v => v.Type == VersionType.Master)
+                .Where(v => v.Type == VersionType.Release)
                 .Select(v => new Version(v.Number))
                 .FirstOrDefault(),
             //Тестовая версия
             DevelopVersion = versions
-                .Where(v => v.Type == VersionType.Test)
+                .Where(v => v.Type == VersionType.ReleaseCandidate)
                 .Select(v => new Version(v.Number))
                 .FirstOrDefault(),
             

@@ -18,9 +18,12 @@ public sealed class ServerFixture : IAsyncLifetime
 
     public Uri Address { get; private set; } = null!;
 
+    /// <summary>The folder of the self-update feed, empty at the start.</summary>
+    public string UpdatesFolder { get; } = Directory.CreateTempSubdirectory().FullName;
+
     public async Task InitializeAsync()
     {
-        _app = UpdaterServer.ServerApp.Build(["--urls", "http://127.0.0.1:0"]);
+        _app = UpdaterServer.ServerApp.Build(["--urls", "http://127.0.0.1:0", "--UpdatesFolder", UpdatesFolder]);
         await _app.StartAsync();
         var address = _app.Services.GetRequiredService<IServer>().Features.Get<IServerAddressesFeature>()!.Addresses.First();
         Address = new Uri(address + "/");

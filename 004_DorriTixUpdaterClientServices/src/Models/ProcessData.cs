@@ -4,24 +4,30 @@ namespace DorriTix.Updater.Client.Services.Models;
 
 /// <summary>
 ///     Содержит информацию о процессе и его прослушивателе событий.
+/// Uses as a container on tracking a process.
 /// </summary>
 public class ProcessData : IDisposable
 {
     private readonly Process _process;
-    private readonly IDisposable _listener;
+    private readonly IDisposable _exitSubscription;
 
-    public ProcessData(Process process, IDisposable listener)
+    /// <summary>
+    /// Takes ownership of both objects, and Dispose releases them.
+    /// </summary>
+    public ProcessData(Process process, IDisposable exitSubscription)
     {
-        ProcessName = process.ProcessName;
         _process = process;
-        _listener = listener;
+        _exitSubscription = exitSubscription;
+        // The name is read once at construction, because Process.ProcessName throws after the
+        // process has exited.
+        ProcessName = _process.ProcessName;
     }
-
+        
     public string ProcessName { get; }
 
     public void Dispose()
     {
         _process.Dispose();
-        _listener.Dispose();
+        _exitSubscription.Dispose();
     }
 }

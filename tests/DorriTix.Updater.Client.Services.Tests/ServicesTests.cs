@@ -1,0 +1,210 @@
+using System.Net.Http.Headers;
+using System.Reactive.Linq;
+using System.Reactive.Threading.Tasks;
+using System.Reflection;
+using DorriTix.Updater.Client.Services.Abstractions;
+using DorriTix.Updater.Client.Services.Authorization;
+using DorriTix.Updater.Client.Services.Enums;
+using DorriTix.Updater.Client.Services.Models;
+using JalmeTra.Updater.Dto;
+using JalmeTra.Updater.Dto.Addins;
+using JalmeTra.Updater.Dto.Products;
+using JalmeTra.Updater.Dto.Roles;
+using JalmeTra.Updater.Dto.Versions;
+using JalmeTra.Updater.Sdk;
+using JalmeTra.Updater.Sdk.Enums;
+using JalmeTra.Updater.Tests.Shared;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
+using Newtonsoft.Json.Linq;
+
+namespace DorriTix.Updater.Client.Services.Tests;
+
+public class ServicesTests(ServerFixture server) : IClassFixture<ServerFixture>
+{
+    private static readonly string SettingsPath = Path.Combine(
+        Path.GetDirectoryName(typeof(ApplicationSetting).Assembly.Location)!, "Resources\\customsettings.json");
+
+    private readonly RegeditDouble _regedit = new();
+
+    [Fact]
+    public async Task SignIn_FromLinkCode_CachesToken_RefreshesFromCache_AndReadsRolesOfTokenEmail()
+    {
+        var admin = await AdminApi();
+        await admin.Users.AddRoleToUser("tester@example.org", await RoleId(admin, "Tester"));
+
+        await using var first = ServicesComposition.Compose(server, _regedit);
+        await first.GetRequiredService<TokenService>().AuthorizeClient(await server.LoginLink("tester@example.org"));
+        var token = first.GetRequiredService<TokenRefresher>().GetToken();
+
+        await using var restarted = ServicesComposition.Compose(server, _regedit);
+        var refresher = restarted.GetRequiredService<TokenRefresher>();
+        Assert.Equal(token, refresher.GetToken());
+        Assert.True(await restarted.GetRequiredService<TokenService>().TryAuthorizeFromCache());
+        Assert.NotEqual(token, refresher.GetToken());
+
+        var roles = restarted.GetRequiredService<IUserRoleManager>();
+        await roles.InitializeUserQualification();
+        Assert.True(roles.IsCurrentUserTester());
+        Assert.False(roles.IsCurrentUserAdmin());
+    }
+
+    [Fact]
+    public async Task Polling_BuildsToolInfo_WithProductLinks_AndVersionsNewestFirst()
+    {
+        var admin = await AdminApi();
+        await admin.Products.Add(new CreateUpdateProductDto { Name = "Bars", WebSite = "https://bars.example", Telegram = "https://t.me/bars" });
+        var addin = (await admin.Addins.Add(new CreateUpdateAddinDto { Name = "Rebar", Title = "Арматура", Description = "d", Product = "Bars" }, NewFile("i.png", [1]))).Id;
+        await admin.Addins.UploadVersion(addin, new CreateUpdateVersionDto { Number = "1.0.0", ReleaseNotes = "r", Type = VersionType.Release }, NewFile("Rebar_1.0.0.exe", [1]));
+        await admin.Addins.UploadVersion(addin, new CreateUpdateVersionDto { Number = "1.1.0", ReleaseNotes = "rc", Type = VersionType.ReleaseCandidate }, NewFile("Rebar_1.1.0.exe", [2]));
+        await using var services = await SignedInServices("viewer@example.org");
+        var observer = services.GetRequiredService<IToolsRemoteObserver>();
+        var tools = observer.ToolsRequested.FirstAsync().Timeout(TimeSpan.FromSeconds(10)).ToTask();
+
+        observer.InitializeRemoteToolsObserving(services.GetRequiredService<IConfiguration>());
+
+        var tool = (await tools).Single(t => t.Name == "Rebar");
+        Assert.Equal(new ProductInfo("Bars", "https://bars.example", "https://t.me/bars"), tool.ProductInfo);
+        Assert.Equal(ToolType.Cmd, tool.ToolType);
+        Assert.Equal(["1.1.0", "1.0.0"], tool.Versions.Select(v => v.ToString()));
+        Assert.Equal((new Version(1, 1, 0), new Version(1, 0, 0), new Version(1, 1, 0)), (tool.ActualVersion!.Version, tool.MasterVersion, tool.DevelopVersion));
+        Assert.Equal(2, tool.VersionCount);
+    }
+
+    [Fact]
+    public async Task ApiManager_GivesAndTakesRole_FailsOnUnknownRole()
+    {
+        await RoleId(await AdminApi(), "Admin");
+        await using var services = await SignedInServices("manager@example.org");
+        var api = services.GetRequiredService<IApiManager>();
+
+        await api.AddRolesToUsers(["staff@example.org"], "Admin");
+        Assert.Equal([Role.Admin], await api.GetUserRoles("staff@example.org"));
+        await api.RemoveRoleFromUsers(["staff@example.org"], "Admin");
+        Assert.Empty(await api.GetUserRoles("staff@example.org"));
+
+        var error = await Assert.ThrowsAsync<Exception>(() => api.AddRolesToUsers(["staff@example.org"], "Nobody"));
+        Assert.Equal("Роль не найдена", error.Message);
+    }
+
+    [Fact]
+    public async Task ToolsManager_DownloadsIntoCache_FindsIt_SizesAndClearsIt()
+    {
+        var admin = await AdminApi();
+        var addin = (await admin.Addins.Add(new CreateUpdateAddinDto { Name = "Pack", Title = "t", Description = "d" }, NewFile("i.png", [1]))).Id;
+        await admin.Addins.UploadVersion(addin, new CreateUpdateVersionDto { Number = "2.0.0", ReleaseNotes = "r" }, NewFile("Pack_2.0.0.exe", new byte[3000]));
+        await using var services = await SignedInServices("viewer@example.org");
+        var manager = services.GetRequiredService<IToolsManager>();
+        var progress = new List<ProgressInfo>();
+        manager.ProgressChanged.Subscribe(progress.Add);
+        Assert.Null(manager.GetExistPackage("2.0.0", "Pack"));
+
+        var path = await manager.DownloadPackage((await admin.Addins.GetActualVersion(addin)).Id, "Pack");
+
+        Assert.Equal("Pack_2.0.0.exe", Path.GetFileName(path));
+        Assert.Equal("Pack: загружено 100%", progress[^1].ToString());
+        Assert.Equal(path, manager.GetExistPackage("2.0.0", "pack"));
+        Assert.Equal(3000, manager.GetPackageCacheSize());
+        manager.ClearPackageCache();
+        Assert.Equal(0, manager.GetPackageCacheSize());
+        Assert.Null(manager.GetExistPackage("2.0.0", "Pack"));
+    }
+
+    [Fact]
+    public async Task ToolsManager_RefusesFileNameLeadingOutOfCache()
+    {
+        var admin = await AdminApi();
+        var addin = (await admin.Addins.Add(new CreateUpdateAddinDto { Name = "Evil", Title = "t", Description = "d" }, NewFile("i.png", [1]))).Id;
+        var client = new HttpClient { BaseAddress = server.Address };
+        client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", await AccessToken("root@example.org"));
+        var form = new MultipartFormDataContent
+        {
+            { new StringContent("1.0.0"), "Number" }, { new StringContent("r"), "ReleaseNotes" }, { new StringContent("Release"), "Type" },
+            { new ByteArrayContent([1]), "file", "../Evil_1.0.0.exe" }
+        };
+        (await client.PostAsync($"v1/Addins/{addin}/versions", form)).EnsureSuccessStatusCode();
+        await using var services = await SignedInServices("viewer@example.org");
+        var manager = services.GetRequiredService<IToolsManager>();
+        manager.GetExistPackage("1.0.0", "Evil");
+
+        var error = await Assert.ThrowsAsync<InvalidOperationException>(() =>
+            manager.DownloadPackage(admin.Addins.GetActualVersion(addin).Result.Id, "Evil"));
+        Assert.Equal("Недопустимое имя файла пакета.", error.Message);
+    }
+
+    [Fact]
+    public void ApplicationSetting_KeepsKeysItDoesNotMap()
+    {
+        File.WriteAllText(SettingsPath, """{"AutoUpdate":false,"ShowNotification":true,"NotificationPosition":"TopLeft","Window":{"Width":640}}""");
+        using var setting = new ApplicationSetting();
+        var changes = new List<CustomSetting>();
+        setting.ValueChanged.Subscribe(changes.Add);
+
+        setting.AddOrUpdate("AutoUpdate", true);
+        setting.AddOrUpdate("NotificationPosition", "BottomRight");
+
+        Assert.True(setting.Value.AutoUpdate);
+        Assert.Equal(Notifications.Wpf.Core.Controls.NotificationPosition.BottomRight, changes[^1].NotificationPosition);
+        var file = JObject.Parse(File.ReadAllText(SettingsPath));
+        Assert.Equal(640, (int)file["Window"]!["Width"]!);
+        Assert.True((bool)file["AutoUpdate"]!);
+    }
+
+    [Fact]
+    public void LocalObserver_WaitingFlag_StaysOnWhileAnyToolWaits()
+    {
+        var observer = new ToolsLocalObserver();
+        var flags = new List<bool>();
+        observer.PreparationToolInstalled.Subscribe(flags.Add);
+
+        observer.SetToolInstalled("A");
+        observer.SetToolInstalled("A");
+        observer.SetToolInstalled("B");
+        observer.DeleteToolInstalled("A");
+        observer.DeleteToolInstalled("B");
+
+        Assert.Equal([true, true, true, false], flags);
+    }
+
+    [Fact]
+    public async Task ApplicationUpdater_PublishesReleased_ForNewerFeedVersion()
+    {
+        File.WriteAllText(Path.Combine(server.UpdatesFolder, "feed.xml"), "<item><version>99.0.0.0</version><url>Setup.exe</url></item>");
+        _regedit.SetInstallToolVersion(Assembly.GetEntryAssembly()!.GetName().Name!, new Version(1, 0, 0, 0));
+        await using var services = ServicesComposition.Compose(server, _regedit);
+        var updater = services.GetRequiredService<IApplicationUpdater>();
+
+        updater.Start();
+
+        Assert.True(await updater.Released.FirstAsync().Timeout(TimeSpan.FromSeconds(10)));
+    }
+
+    private async Task<ServiceProvider> SignedInServices(string email)
+    {
+        var services = ServicesComposition.Compose(server, _regedit);
+        await services.GetRequiredService<TokenService>().AuthorizeClient(await server.LoginLink(email));
+        return services;
+    }
+
+    private Task<ToolsApi> AdminApi() => server.SignedInApi("root@example.org");
+
+    private async Task<string> AccessToken(string email)
+    {
+        var link = await server.LoginLink(email);
+        var json = await new HttpClient { BaseAddress = server.Address }.GetStringAsync("connect/token?" + link[link.IndexOf("code=")..]);
+        return (string)JObject.Parse(json)["access_token"]!;
+    }
+
+    private static async Task<long> RoleId(ToolsApi api, string name)
+    {
+        var role = (await api.Roles.Get(new SearchDataQueryDto { Search = name })).FirstOrDefault();
+        return role?.Id ?? (await api.Roles.Add(new CreateUpdateRoleDto { Name = name })).Id;
+    }
+
+    private static string NewFile(string name, byte[] bytes)
+    {
+        var path = Path.Combine(Directory.CreateTempSubdirectory().FullName, name);
+        File.WriteAllBytes(path, bytes);
+        return path;
+    }
+}
