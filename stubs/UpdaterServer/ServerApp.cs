@@ -263,6 +263,11 @@ public static class ServerApp
                     return Results.NotFound("role");
                 }
 
+                if (emails.Any(string.IsNullOrWhiteSpace))
+                {
+                    return Results.BadRequest("email");
+                }
+
                 foreach (var user in emails.Select(store.UserByEmail))
                 {
                     user.Roles.RemoveAll(r => r.Id == roleId);

@@ -1,7 +1,7 @@
 using System;
 using System.Reactive.Disposables;
 using System.Windows;
-using Hardcodet.Wpf.TaskbarNotification;
+using H.NotifyIcon;
 using DorriTix.Updater.Client.View.Abstractions;
 using ReactiveUI;
 

@@ -42,7 +42,7 @@ namespace DorriTix.Updater.Client.View
                 this.OneWayBind(ViewModel, vm => vm.InstalledVersion.Version, v => v.InstalledToolVersion.Text).DisposeWith(disposables);
                 //InstalledToolVersion.Visibility
                 this.OneWayBind(ViewModel, vm => vm.AppState, v => v.InstalledToolVersion.Visibility, 
-                    x => (x != AppState.Initial).BooleanToVisibility()).DisposeWith(disposables);
+                    x => (x != AppState.AvailableForInstall).BooleanToVisibility()).DisposeWith(disposables);
 
                 //Контент кнопки с информацией о версии
                 this.OneWayBind(ViewModel, vm => vm.SelectedVersion, v => v.InfoButton.Content,
@@ -51,11 +51,17 @@ namespace DorriTix.Updater.Client.View
                 // The installed version is passed as the delete command's parameter.
                 this.BindCommand(ViewModel, vm => vm.Delete, v => v.DeleteButton, 
                     vmCount => vmCount.InstalledVersion).DisposeWith(disposables);
-                // Delete is offered in every state but Initial, and update only in Installed.
+                // Delete is offered in every state but AvailableForInstall, update only in
+                // AvailableForUpdate, and the version choice only in AvailableForInstall.
                 this.OneWayBind(ViewModel, vm => vm.AppState, v => v.DeleteButton.Visibility,
-                    x => (x != AppState.Initial).BooleanToVisibility(true)).DisposeWith(disposables);
+                    x => (x != AppState.AvailableForInstall).BooleanToVisibility(true)).DisposeWith(disposables);
                 this.OneWayBind(ViewModel, vm => vm.AppState, v => v.UpdateButton.Visibility,
-                    x => (x == AppState.Installed).BooleanToVisibility(true)).DisposeWith(disposables);
+                    x => (x == AppState.AvailableForUpdate).BooleanToVisibility(true)).DisposeWith(disposables);
+                this.OneWayBind(ViewModel, vm => vm.AppState, v => v.AccessButton.Visibility,
+                    x => (x == AppState.AvailableForInstall).BooleanToVisibility(true)).DisposeWith(disposables);
+                // The state controls are views of this same tool.
+                this.WhenAnyValue(v => v.ViewModel).BindTo(this, v => v.UpdateButton.ViewModel).DisposeWith(disposables);
+                this.WhenAnyValue(v => v.ViewModel).BindTo(this, v => v.AccessButton.ViewModel).DisposeWith(disposables);
 
                 this.OneWayBind(ViewModel, vm => vm.IsCanExecute, v => v.SimpleStackPanel.Visibility, 
                     x => x.BooleanToVisibility(true)).DisposeWith(disposables);

@@ -1,4 +1,5 @@
 using System.Reactive;
+using System.Reactive.Linq;
 using Microsoft.Extensions.DependencyInjection;
 using DorriTix.Updater.Client.Services.Abstractions;
 using DorriTix.Updater.Client.Services.Authorization;
@@ -18,15 +19,24 @@ public partial class HostVm : ReactiveObject
     [Reactive] public bool ShowManageButton { get; private set; }
     public ReactiveCommand<Unit, Unit> UpdateApplication { get; }
 
+    private readonly IUserRoleManager _userRoleManager;
+
     public HostVm(AuthVm authVm,
         IApplicationUpdater applicationUpdater,
         IServiceProvider serviceProvider,
-        IUserRoleManager userRoleManager
+        IUserRoleManager userRoleManager,
+        ManageVm manageVm,
+        SettingVm settingVm
         )
     {
+        _userRoleManager = userRoleManager;
+        ManageVm = manageVm;
+        SettingVm = settingVm;
+        UpdateApplication = ReactiveCommand.Create(applicationUpdater.Update);
+
         // On false the sign-in view is shown; on true the updater starts and the tool list is
-        // shown.
-        authVm.Authorized.Subscribe(authorized =>
+        // shown. Sign-in ends on a pool thread, and the view follows CurrentViewModel.
+        authVm.Authorized.ObserveOn(RxApp.MainThreadScheduler).Subscribe(authorized =>
         {
             if (!authorized)
             {
@@ -38,23 +48,25 @@ public partial class HostVm : ReactiveObject
             UpdateShowManageButton();
         });
         
-        // This second subscription also runs on every emission, including false, so it calls Start
-        // and replaces the view after the first handler.
-        authVm.Authorized.Subscribe(a =>
-        {
-            // Stops the pipe server used for the sign-in code.
-            AuthCode.StopPipeServer();
-            applicationUpdater.Start();
-            CurrentViewModel = serviceProvider.GetServiceOrThrow<UpdaterBoxVm>();
-            UpdateShowManageButton();
-        });
+        // Stops the pipe server used for the sign-in code, whatever the result.
+        authVm.Authorized.Subscribe(_ => AuthCode.StopPipeServer());
         ManageVm.LogoutCommand.Subscribe(a =>
         {
             // Admin status is read again after logout to refresh the manage button.
             ShowManageButton = userRoleManager.IsCurrentUserAdmin();
         });
-        applicationUpdater.ShowUpdateButton.Subscribe(x => ShowUpdateButton = x);
+        applicationUpdater.Released.ObserveOn(RxApp.MainThreadScheduler).Subscribe(x => ShowUpdateButton = x);
         Close = ReactiveCommand.Create(
             (View.Abstractions.IHidable win) => win.Hide());
+    }
+
+    /// <summary>
+    /// Reads the user's roles, then shows the manage button to admins.
+    /// </summary>
+    private void UpdateShowManageButton()
+    {
+        Observable.FromAsync(_userRoleManager.InitializeUserQualification)
+            .ObserveOn(RxApp.MainThreadScheduler)
+            .Subscribe(_ => ShowManageButton = _userRoleManager.IsCurrentUserAdmin(), _ => ShowManageButton = false);
     }
 }

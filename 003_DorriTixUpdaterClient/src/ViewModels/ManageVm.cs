@@ -22,6 +22,10 @@ public class ManageVm : ReactiveObject
 
     public ReactiveCommand<Unit, Unit> AddRole { get; }
     public ReactiveCommand<Unit, Unit> RemoveRole { get; }
+    /// <summary>
+    /// Nothing signs out yet: the services keep the token, and no view offers this command.
+    /// </summary>
+    public ReactiveCommand<Unit, Unit> LogoutCommand { get; } = ReactiveCommand.Create(() => { });
 
     public ManageVm(IApplicationNotification applicationNotification, ILogger logger, IApiManager apiManager)
     {

@@ -54,7 +54,7 @@ public class ProductVm : ReactiveObject
         // Only tools that are idle and have an update are downloaded; downloads run concurrently
         // via Merge and the command completes when all finish.
         UpdateAll = ReactiveCommand.CreateFromTask(async () => await Tools
-            .Where(x => x is { IsCanExecute: true, AppState: AppState.HasUpdate })
+            .Where(x => x is { IsCanExecute: true, AppState: AppState.AvailableForUpdate })
             .Select(x => x.Download.Execute(x.ActualVersion).ObserveOn(RxApp.TaskpoolScheduler))
             .Merge(), canExecute, RxApp.MainThreadScheduler);
 
@@ -98,7 +98,7 @@ public class ProductVm : ReactiveObject
 
         // A tool that reports an update after initialization is installed silently right away,
         // without user action.
-        if (tool.AppState == AppState.HasUpdate)
+        if (tool.AppState == AppState.AvailableForUpdate)
         {
             tool.SilentInstallVersion(tool.ActualVersion);
         }
@@ -127,7 +127,7 @@ public class ProductVm : ReactiveObject
 
     private void CheckUpdateButtonVisibility()
     {
-        ShowUpdateAllButton = _tools.Items.Any(a => a.AppState == AppState.HasUpdate);
+        ShowUpdateAllButton = _tools.Items.Any(a => a.AppState == AppState.AvailableForUpdate);
         this.RaisePropertyChanged(nameof(ShowUpdateAllButton));
     }
     

@@ -18,7 +18,7 @@ public class ReleaseCandidateProductsBoxVm : ProductsBoxVmBase
     /// The test channel shows only RC versions.
     /// </summary>
     protected override Func<VersionInfo, bool> GetToolVersionsFilter() =>
-        v => v.VersionType is VersionType.Rc;
+        v => v.VersionType is VersionType.ReleaseCandidate;
 
     /// <summary>
     /// Both gallery tools and extensions appear on the test channel, unlike the stable box which
@@ -26,8 +26,8 @@ public class ReleaseCandidateProductsBoxVm : ProductsBoxVmBase
     /// </summary>
     protected override Func<ToolInfo, bool> GetToolFilter() => t => t.ToolType switch
     {
-        ToolType.GalleryTool => true,
-        ToolType.Extension => true,
+        ToolType.Cmd => true,
+        ToolType.App => true,
         _ => false
     };
 }

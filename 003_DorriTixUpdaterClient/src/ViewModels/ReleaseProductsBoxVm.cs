@@ -15,18 +15,18 @@ public class ReleaseProductsBoxVm : ProductsBoxVmBase
     }
     
     /// <summary>
-    /// Deprecated versions stay visible on the stable channel alongside releases, so installed old
-    /// versions are still listed.
+    /// Hotfix versions stay visible on the stable channel alongside releases, so urgent fixes are
+    /// listed too.
     /// </summary>
     protected override Func<VersionInfo, bool> GetToolVersionsFilter() => v => v.VersionType switch
     {
         VersionType.Release => true,
-        VersionType.Deprecated => true,
+        VersionType.Hotfix => true,
         _ => false
     };
     
     /// <summary>
     /// Extensions are excluded here; they appear only on the test channel.
     /// </summary>
-    protected override Func<ToolInfo, bool> GetToolFilter() => t => t.ToolType == ToolType.GalleryTool;
+    protected override Func<ToolInfo, bool> GetToolFilter() => t => t.ToolType == ToolType.Cmd;
 }

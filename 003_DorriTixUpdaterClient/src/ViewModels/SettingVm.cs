@@ -141,6 +141,6 @@ public class SettingVm : ReactiveObject
   private void RefreshCacheSize()
   {
     // The size is shown as converted to gigabytes with the unit suffix appended.
-    CacheSize = _toolsManager.GetPackageCacheSize().ConvertTo(SizeUnits.GigaByte) + Gb;
+    CacheSize = _toolsManager.GetPackageCacheSize().ConvertTo(SizeUnits.Gb) + Gb;
   }
 }

@@ -43,6 +43,50 @@ public class UpdaterBoxVm : ReactiveObject
     public ReadOnlyObservableCollection<ProgressInfo> ProgressApps => _progressAppsCollection;
     public ReadOnlyObservableCollection<ProductsBoxVmBase> ProductBoxes => _productBoxesCollection;
 
+    public UpdaterBoxVm(IServiceProvider serviceProvider,
+        IUserRoleManager userRoleManager,
+        IToolsManager toolsManager,
+        IToolsRemoteObserver toolsRemoteObserver,
+        IConfiguration configuration,
+        Serilog.ILogger logger)
+    {
+        ConnectSourceToUiCollections();
+
+        var releaseBox = serviceProvider.GetServiceOrThrow<ReleaseProductsBoxVm>();
+        _productBoxes.Add(releaseBox);
+        SelectedProductsBox = releaseBox;
+
+        toolsManager.ProgressChanged
+            .ObserveOn(RxApp.MainThreadScheduler)
+            .Subscribe(progress => _progressApps.AddOrUpdate(progress));
+        // The ✕ of a progress row sends that row's text.
+        MessageBus.Current.Listen<string>()
+            .ObserveOn(RxApp.MainThreadScheduler)
+            .Subscribe(text => _progressApps.Remove(_progressApps.Items.Where(p => p.ToString() == text)));
+
+        toolsRemoteObserver.ToolsProcessed
+            .ObserveOn(RxApp.MainThreadScheduler)
+            .Subscribe(_ => IsToolsLoading = false);
+
+        // Testers get the test box too; polling starts once every box listens.
+        Observable.FromAsync(userRoleManager.InitializeUserQualification)
+            .Catch((Exception e) =>
+            {
+                logger.Error(e, "Не удалось получить роли пользователя.");
+                return Observable.Return(Unit.Default);
+            })
+            .ObserveOn(RxApp.MainThreadScheduler)
+            .Subscribe(_ =>
+            {
+                if (userRoleManager.IsCurrentUserTester())
+                {
+                    _productBoxes.Add(serviceProvider.GetServiceOrThrow<ReleaseCandidateProductsBoxVm>());
+                }
+
+                toolsRemoteObserver.InitializeRemoteToolsObserving(configuration);
+            });
+    }
+
     private void ConnectSourceToUiCollections()
     {
         _progressApps.Connect()

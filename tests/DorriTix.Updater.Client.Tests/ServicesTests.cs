@@ -2,6 +2,7 @@ using System.Net.Http.Headers;
 using System.Reactive.Linq;
 using System.Reactive.Threading.Tasks;
 using System.Reflection;
+using DorriTix.Updater.Client.Services;
 using DorriTix.Updater.Client.Services.Abstractions;
 using DorriTix.Updater.Client.Services.Authorization;
 using DorriTix.Updater.Client.Services.Enums;
@@ -18,14 +19,11 @@ using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json.Linq;
 
-namespace DorriTix.Updater.Client.Services.Tests;
+namespace DorriTix.Updater.Client.Tests;
 
 public class ServicesTests(ServerFixture server) : IClassFixture<ServerFixture>
 {
-    private static readonly string SettingsPath = Path.Combine(
-        Path.GetDirectoryName(typeof(ApplicationSetting).Assembly.Location)!, "Resources\\customsettings.json");
-
-    private readonly RegeditDouble _regedit = new();
+    private readonly TestClient _client = new(server);
 
     [Fact]
     public async Task SignIn_FromLinkCode_CachesToken_RefreshesFromCache_AndReadsRolesOfTokenEmail()
@@ -33,11 +31,11 @@ public class ServicesTests(ServerFixture server) : IClassFixture<ServerFixture>
         var admin = await AdminApi();
         await admin.Users.AddRoleToUser("tester@example.org", await RoleId(admin, "Tester"));
 
-        await using var first = ServicesComposition.Compose(server, _regedit);
+        await using var first = _client.Compose();
         await first.GetRequiredService<TokenService>().AuthorizeClient(await server.LoginLink("tester@example.org"));
         var token = first.GetRequiredService<TokenRefresher>().GetToken();
 
-        await using var restarted = ServicesComposition.Compose(server, _regedit);
+        await using var restarted = _client.Compose();
         var refresher = restarted.GetRequiredService<TokenRefresher>();
         Assert.Equal(token, refresher.GetToken());
         Assert.True(await restarted.GetRequiredService<TokenService>().TryAuthorizeFromCache());
@@ -95,6 +93,7 @@ public class ServicesTests(ServerFixture server) : IClassFixture<ServerFixture>
         await admin.Addins.UploadVersion(addin, new CreateUpdateVersionDto { Number = "2.0.0", ReleaseNotes = "r" }, NewFile("Pack_2.0.0.exe", new byte[3000]));
         await using var services = await SignedInServices("viewer@example.org");
         var manager = services.GetRequiredService<IToolsManager>();
+        manager.ClearPackageCache();
         var progress = new List<ProgressInfo>();
         manager.ProgressChanged.Subscribe(progress.Add);
         Assert.Null(manager.GetExistPackage("2.0.0", "Pack"));
@@ -135,7 +134,7 @@ public class ServicesTests(ServerFixture server) : IClassFixture<ServerFixture>
     [Fact]
     public void ApplicationSetting_KeepsKeysItDoesNotMap()
     {
-        File.WriteAllText(SettingsPath, """{"AutoUpdate":false,"ShowNotification":true,"NotificationPosition":"TopLeft","Window":{"Width":640}}""");
+        File.WriteAllText(TestClient.SettingsPath, """{"AutoUpdate":false,"ShowNotification":true,"NotificationPosition":"TopLeft","Window":{"Width":640}}""");
         using var setting = new ApplicationSetting();
         var changes = new List<CustomSetting>();
         setting.ValueChanged.Subscribe(changes.Add);
@@ -145,7 +144,7 @@ public class ServicesTests(ServerFixture server) : IClassFixture<ServerFixture>
 
         Assert.True(setting.Value.AutoUpdate);
         Assert.Equal(Notifications.Wpf.Core.Controls.NotificationPosition.BottomRight, changes[^1].NotificationPosition);
-        var file = JObject.Parse(File.ReadAllText(SettingsPath));
+        var file = JObject.Parse(File.ReadAllText(TestClient.SettingsPath));
         Assert.Equal(640, (int)file["Window"]!["Width"]!);
         Assert.True((bool)file["AutoUpdate"]!);
     }
@@ -170,8 +169,8 @@ public class ServicesTests(ServerFixture server) : IClassFixture<ServerFixture>
     public async Task ApplicationUpdater_PublishesReleased_ForNewerFeedVersion()
     {
         File.WriteAllText(Path.Combine(server.UpdatesFolder, "feed.xml"), "<item><version>99.0.0.0</version><url>Setup.exe</url></item>");
-        _regedit.SetInstallToolVersion(Assembly.GetEntryAssembly()!.GetName().Name!, new Version(1, 0, 0, 0));
-        await using var services = ServicesComposition.Compose(server, _regedit);
+        _client.Regedit.SetInstallToolVersion(Assembly.GetEntryAssembly()!.GetName().Name!, new Version(1, 0, 0, 0));
+        await using var services = _client.Compose();
         var updater = services.GetRequiredService<IApplicationUpdater>();
 
         updater.Start();
@@ -181,7 +180,7 @@ public class ServicesTests(ServerFixture server) : IClassFixture<ServerFixture>
 
     private async Task<ServiceProvider> SignedInServices(string email)
     {
-        var services = ServicesComposition.Compose(server, _regedit);
+        var services = _client.Compose();
         await services.GetRequiredService<TokenService>().AuthorizeClient(await server.LoginLink(email));
         return services;
     }

@@ -1,7 +1,12 @@
+using System.Reactive.Subjects;
 using System.Runtime.CompilerServices;
 using DorriTix.Updater.Client.Services.Abstractions;
+using JalmeTra.Updater.Dto.Enums;
+using Notifications.Wpf.Core.Controls;
 
-namespace JalmeTra.Updater.Tests.Shared;
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace DorriTix.Updater.Client.Tests;
 
 /// <summary>
 /// The registry as a dictionary of installed tools and their versions.
@@ -43,6 +48,45 @@ public class InstallerDouble(RegeditDouble regedit) : IToolsInstaller
         regedit.Installed.Remove(Path.GetFileNameWithoutExtension(uninstallPackagePath).Split('_')[1]);
         return Task.CompletedTask;
     }
+}
+
+/// <summary>
+/// The notice windows: each notice is kept as its text, with whether a repeat is to be ignored.
+/// </summary>
+public class NotificationDouble : IApplicationNotification
+{
+    public List<(string Message, bool IgnoreSameMessages)> Shown { get; } = [];
+
+    public void SetAreaPosition(NotificationPosition position) { }
+    public void ShowInfo(string message, TimeSpan? expirationTime = null, bool ignoreSameMessages = false) => Shown.Add((message, ignoreSameMessages));
+    public void ShowInfo(string message, Action okClick, TimeSpan? expirationTime = null) => Shown.Add((message, false));
+    public void ShowInfo(Guid guid, string message, TimeSpan? expirationTime = null) => Shown.Add((message, false));
+    public void ShowSuccess(string data) => Shown.Add((data, false));
+    public void ShowWarring(string data) => Shown.Add((data, false));
+    public void ShowError(string data) => Shown.Add((data, false));
+    public Task Close(Guid guid) => Task.CompletedTask;
+    public Task CloseAll() => Task.CompletedTask;
+}
+
+/// <summary>
+/// The host programs: those in Running run until the test says they exited.
+/// </summary>
+public class ProcessesDouble : IProcessesObserver
+{
+    private readonly Subject<AppType> _exited = new();
+
+    public HashSet<AppType> Running { get; } = [];
+    public IObservable<AppType> SpecifiedProcessesExited => _exited;
+    public void InitializeProcessesObserving() { }
+    public bool IsProcessRunning(AppType appType) => Running.Contains(appType);
+
+    public void Exit(AppType appType)
+    {
+        Running.Remove(appType);
+        _exited.OnNext(appType);
+    }
+
+    public void Dispose() => _exited.Dispose();
 }
 
 internal static class TestEnvironment
