@@ -26,6 +26,9 @@ public static class ServerApp
             Args = args,
             ContentRootPath = AppContext.BaseDirectory
         });
+        // Its own file name, so that it does not meet the client's appsettings.json in a test's
+        // output; the command line still overrides it.
+        builder.Configuration.AddJsonFile("updaterserver.json").AddCommandLine(args);
         builder.Services.AddSingleton<Store>();
         var app = builder.Build();
         var store = app.Services.GetRequiredService<Store>();
