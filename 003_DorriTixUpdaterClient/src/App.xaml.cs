@@ -61,7 +61,6 @@ public partial class App
             return;
         }
 
-        Locator.CurrentMutable.RegisterConstant(services.GetRequiredService<IViewLocator>(), typeof(IViewLocator));
         UriSchemeRegistration.Create(new Uri(uriScheme.Name + ":"), uriScheme.Description);
         services.GetRequiredService<IDuplicateWindowOpenObserver>().StartObserving();
         services.GetRequiredService<IProcessesObserver>().InitializeProcessesObserving();
@@ -73,6 +72,10 @@ public partial class App
         mainWindow.WindowState = WindowState.Minimized;
         mainWindow.Show();
         mainWindow.Hide();
+
+        // ReactiveUI registers its defaults when it first starts, which the tray window did; the
+        // view locator that takes views from the services comes after them.
+        Locator.CurrentMutable.RegisterConstant(services.GetRequiredService<IViewLocator>(), typeof(IViewLocator));
 
         // The host window's model listens to the sign-in result, so it comes first.
         services.GetRequiredService<IWindowDisplay>().ShowHostWindow();

@@ -59,7 +59,7 @@ public class ClientTests(ServerFixture server) : IClassFixture<ServerFixture>
         await AddTool("TestOnly", "0.9.0", VersionType.ReleaseCandidate, external: true);
         await AddTool("Current", "2.0.0", VersionType.Hotfix);
         var admin = await server.SignedInApi("root@example.org");
-        await admin.Users.AddRoleToUser("tester@example.org", await RoleId(admin, "Tester"));
+        await admin.Users.AddRoleToUser("tester@example.org", await ServerFixture.RoleId(admin, "Tester"));
         _client.Regedit.Installed["Both"] = new Version(1, 0, 0);
         _client.Regedit.Installed["Current"] = new Version(2, 0, 0);
 
@@ -181,7 +181,7 @@ public class ClientTests(ServerFixture server) : IClassFixture<ServerFixture>
     public async Task ManageVm_GivesRoleThatServerLists_AndFailsOnEmptyEmailField()
     {
         var admin = await server.SignedInApi("root@example.org");
-        await RoleId(admin, "Admin");
+        await ServerFixture.RoleId(admin, "Admin");
         await using var services = await SignedIn("root@example.org");
         var manage = services.GetRequiredService<ManageVm>();
 
@@ -276,24 +276,11 @@ public class ClientTests(ServerFixture server) : IClassFixture<ServerFixture>
         var id = (await admin.Addins.Add(new CreateUpdateAddinDto
         {
             Name = name, Title = name, Description = "d", IsExternalTool = external, AppType = appType, Product = product
-        }, NewFile("icon.png"))).Id;
+        }, ServerFixture.NewFile("icon.png", [1]))).Id;
         foreach (var (version, versionType) in newer is { } n ? [(number, type), n] : new[] { (number, type) })
         {
             await admin.Addins.UploadVersion(id, new CreateUpdateVersionDto { Number = version, ReleaseNotes = "n", Type = versionType },
-                NewFile($"{name}_{version}.exe"));
+                ServerFixture.NewFile($"{name}_{version}.exe", [1, 2, 3]));
         }
-    }
-
-    private static async Task<long> RoleId(ToolsApi api, string name)
-    {
-        var role = (await api.Roles.Get(new SearchDataQueryDto { Search = name })).FirstOrDefault();
-        return role?.Id ?? (await api.Roles.Add(new CreateUpdateRoleDto { Name = name })).Id;
-    }
-
-    private static string NewFile(string name)
-    {
-        var path = Path.Combine(Directory.CreateTempSubdirectory().FullName, name);
-        File.WriteAllBytes(path, [1, 2, 3]);
-        return path;
     }
 }

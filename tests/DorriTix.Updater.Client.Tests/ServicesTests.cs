@@ -29,7 +29,7 @@ public class ServicesTests(ServerFixture server) : IClassFixture<ServerFixture>
     public async Task SignIn_FromLinkCode_CachesToken_RefreshesFromCache_AndReadsRolesOfTokenEmail()
     {
         var admin = await AdminApi();
-        await admin.Users.AddRoleToUser("tester@example.org", await RoleId(admin, "Tester"));
+        await admin.Users.AddRoleToUser("tester@example.org", await ServerFixture.RoleId(admin, "Tester"));
 
         await using var first = _client.Compose();
         await first.GetRequiredService<TokenService>().AuthorizeClient(await server.LoginLink("tester@example.org"));
@@ -52,9 +52,9 @@ public class ServicesTests(ServerFixture server) : IClassFixture<ServerFixture>
     {
         var admin = await AdminApi();
         await admin.Products.Add(new CreateUpdateProductDto { Name = "Bars", WebSite = "https://bars.example", Telegram = "https://t.me/bars" });
-        var addin = (await admin.Addins.Add(new CreateUpdateAddinDto { Name = "Rebar", Title = "Арматура", Description = "d", Product = "Bars" }, NewFile("i.png", [1]))).Id;
-        await admin.Addins.UploadVersion(addin, new CreateUpdateVersionDto { Number = "1.0.0", ReleaseNotes = "r", Type = VersionType.Release }, NewFile("Rebar_1.0.0.exe", [1]));
-        await admin.Addins.UploadVersion(addin, new CreateUpdateVersionDto { Number = "1.1.0", ReleaseNotes = "rc", Type = VersionType.ReleaseCandidate }, NewFile("Rebar_1.1.0.exe", [2]));
+        var addin = (await admin.Addins.Add(new CreateUpdateAddinDto { Name = "Rebar", Title = "Арматура", Description = "d", Product = "Bars" }, ServerFixture.NewFile("i.png", [1]))).Id;
+        await admin.Addins.UploadVersion(addin, new CreateUpdateVersionDto { Number = "1.0.0", ReleaseNotes = "r", Type = VersionType.Release }, ServerFixture.NewFile("Rebar_1.0.0.exe", [1]));
+        await admin.Addins.UploadVersion(addin, new CreateUpdateVersionDto { Number = "1.1.0", ReleaseNotes = "rc", Type = VersionType.ReleaseCandidate }, ServerFixture.NewFile("Rebar_1.1.0.exe", [2]));
         await using var services = await SignedInServices("viewer@example.org");
         var observer = services.GetRequiredService<IToolsRemoteObserver>();
         var tools = observer.ToolsRequested.FirstAsync().Timeout(TimeSpan.FromSeconds(10)).ToTask();
@@ -72,7 +72,7 @@ public class ServicesTests(ServerFixture server) : IClassFixture<ServerFixture>
     [Fact]
     public async Task ApiManager_GivesAndTakesRole_FailsOnUnknownRole()
     {
-        await RoleId(await AdminApi(), "Admin");
+        await ServerFixture.RoleId(await AdminApi(), "Admin");
         await using var services = await SignedInServices("manager@example.org");
         var api = services.GetRequiredService<IApiManager>();
 
@@ -89,8 +89,8 @@ public class ServicesTests(ServerFixture server) : IClassFixture<ServerFixture>
     public async Task ToolsManager_DownloadsIntoCache_FindsIt_SizesAndClearsIt()
     {
         var admin = await AdminApi();
-        var addin = (await admin.Addins.Add(new CreateUpdateAddinDto { Name = "Pack", Title = "t", Description = "d" }, NewFile("i.png", [1]))).Id;
-        await admin.Addins.UploadVersion(addin, new CreateUpdateVersionDto { Number = "2.0.0", ReleaseNotes = "r" }, NewFile("Pack_2.0.0.exe", new byte[3000]));
+        var addin = (await admin.Addins.Add(new CreateUpdateAddinDto { Name = "Pack", Title = "t", Description = "d" }, ServerFixture.NewFile("i.png", [1]))).Id;
+        await admin.Addins.UploadVersion(addin, new CreateUpdateVersionDto { Number = "2.0.0", ReleaseNotes = "r" }, ServerFixture.NewFile("Pack_2.0.0.exe", new byte[3000]));
         await using var services = await SignedInServices("viewer@example.org");
         var manager = services.GetRequiredService<IToolsManager>();
         manager.ClearPackageCache();
@@ -113,9 +113,9 @@ public class ServicesTests(ServerFixture server) : IClassFixture<ServerFixture>
     public async Task ToolsManager_RefusesFileNameLeadingOutOfCache()
     {
         var admin = await AdminApi();
-        var addin = (await admin.Addins.Add(new CreateUpdateAddinDto { Name = "Evil", Title = "t", Description = "d" }, NewFile("i.png", [1]))).Id;
+        var addin = (await admin.Addins.Add(new CreateUpdateAddinDto { Name = "Evil", Title = "t", Description = "d" }, ServerFixture.NewFile("i.png", [1]))).Id;
         var client = new HttpClient { BaseAddress = server.Address };
-        client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", await AccessToken("root@example.org"));
+        client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", await server.AccessToken("root@example.org"));
         var form = new MultipartFormDataContent
         {
             { new StringContent("1.0.0"), "Number" }, { new StringContent("r"), "ReleaseNotes" }, { new StringContent("Release"), "Type" },
@@ -186,24 +186,4 @@ public class ServicesTests(ServerFixture server) : IClassFixture<ServerFixture>
     }
 
     private Task<ToolsApi> AdminApi() => server.SignedInApi("root@example.org");
-
-    private async Task<string> AccessToken(string email)
-    {
-        var link = await server.LoginLink(email);
-        var json = await new HttpClient { BaseAddress = server.Address }.GetStringAsync("connect/token?" + link[link.IndexOf("code=")..]);
-        return (string)JObject.Parse(json)["access_token"]!;
-    }
-
-    private static async Task<long> RoleId(ToolsApi api, string name)
-    {
-        var role = (await api.Roles.Get(new SearchDataQueryDto { Search = name })).FirstOrDefault();
-        return role?.Id ?? (await api.Roles.Add(new CreateUpdateRoleDto { Name = name })).Id;
-    }
-
-    private static string NewFile(string name, byte[] bytes)
-    {
-        var path = Path.Combine(Directory.CreateTempSubdirectory().FullName, name);
-        File.WriteAllBytes(path, bytes);
-        return path;
-    }
 }

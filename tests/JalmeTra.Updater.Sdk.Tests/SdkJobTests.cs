@@ -50,7 +50,7 @@ public class SdkJobTests(ServerFixture server) : IClassFixture<ServerFixture>
     public async Task Addins_AddChangeWithIcon_UploadVersions_ActualAndPaged_Delete()
     {
         var api = await server.SignedInApi("admin@example.org");
-        var icon = NewFile("icon.png", [1, 2, 3]);
+        var icon = ServerFixture.NewFile("icon.png", [1, 2, 3]);
 
         var id = (await api.Addins.Add(new CreateUpdateAddinDto { Name = "Metal", Title = "t", Description = "d", AppType = AppType.Revit, Product = "Tools" }, icon)).Id;
         await api.Addins.Update(id, new CreateUpdateAddinDto { Name = "Metal", Title = "Арматура", Description = "d", IsExternalTool = true, AppType = AppType.Autocad }, icon);
@@ -62,7 +62,7 @@ public class SdkJobTests(ServerFixture server) : IClassFixture<ServerFixture>
 
         foreach (var number in new[] { "1.0.0", "1.1.0", "1.2.0" })
         {
-            await api.Addins.UploadVersion(id, new CreateUpdateVersionDto { Number = number, ReleaseNotes = "n", Type = VersionType.ReleaseCandidate }, NewFile($"Metal_{number}.exe", [9]));
+            await api.Addins.UploadVersion(id, new CreateUpdateVersionDto { Number = number, ReleaseNotes = "n", Type = VersionType.ReleaseCandidate }, ServerFixture.NewFile($"Metal_{number}.exe", [9]));
         }
 
         Assert.Equal("1.2.0", (await api.Addins.GetActualVersion(id)).Number);
@@ -77,9 +77,9 @@ public class SdkJobTests(ServerFixture server) : IClassFixture<ServerFixture>
     public async Task Versions_ChangeDownloadWithProgressDelete()
     {
         var api = await server.SignedInApi("admin@example.org");
-        var id = (await api.Addins.Add(new CreateUpdateAddinDto { Name = "Grid", Title = "t", Description = "d" }, NewFile("i.png", [1]))).Id;
+        var id = (await api.Addins.Add(new CreateUpdateAddinDto { Name = "Grid", Title = "t", Description = "d" }, ServerFixture.NewFile("i.png", [1]))).Id;
         var package = Enumerable.Range(0, 5000).Select(i => (byte)i).ToArray();
-        await api.Addins.UploadVersion(id, new CreateUpdateVersionDto { Number = "2.0.0", ReleaseNotes = "n", Type = VersionType.Release }, NewFile("Grid_2.0.0.exe", package));
+        await api.Addins.UploadVersion(id, new CreateUpdateVersionDto { Number = "2.0.0", ReleaseNotes = "n", Type = VersionType.Release }, ServerFixture.NewFile("Grid_2.0.0.exe", package));
         var versionId = (await api.Addins.GetActualVersion(id)).Id;
 
         await api.Versions.UpdateVersion(versionId, new CreateUpdateVersionDto { Number = "2.0.1", ReleaseNotes = "Исправления", Type = VersionType.Hotfix });
@@ -117,12 +117,5 @@ public class SdkJobTests(ServerFixture server) : IClassFixture<ServerFixture>
         var error = await Assert.ThrowsAsync<ClientException>(() => api.Users.AddRoleToUser("admin@example.org", 999_999));
 
         Assert.Equal(HttpStatusCode.NotFound, error.StatusCode);
-    }
-
-    private static string NewFile(string name, byte[] bytes)
-    {
-        var path = Path.Combine(Directory.CreateTempSubdirectory().FullName, name);
-        File.WriteAllBytes(path, bytes);
-        return path;
     }
 }

@@ -1,5 +1,7 @@
 using System.Net.Http.Headers;
 using System.Text.RegularExpressions;
+using JalmeTra.Updater.Dto;
+using JalmeTra.Updater.Dto.Roles;
 using JalmeTra.Updater.Sdk;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting.Server;
@@ -39,12 +41,32 @@ public sealed class ServerFixture : IAsyncLifetime
         return login.Headers.Location!.OriginalString;
     }
 
+    public async Task<string> AccessToken(string email)
+    {
+        var code = Regex.Match(await LoginLink(email), "code=([^&]+)").Groups[1].Value;
+        var token = JObject.Parse(await new HttpClient { BaseAddress = Address }.GetStringAsync("connect/token?code=" + code));
+        return (string)token["access_token"]!;
+    }
+
     public async Task<ToolsApi> SignedInApi(string email)
     {
         var client = new HttpClient { BaseAddress = Address };
-        var code = Regex.Match(await LoginLink(email), "code=([^&]+)").Groups[1].Value;
-        var token = JObject.Parse(await client.GetStringAsync("connect/token?code=" + code));
-        client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", (string)token["access_token"]!);
+        client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", await AccessToken(email));
         return new ToolsApi(client);
+    }
+
+    /// <summary>The role's id; the role is added when the server lacks it.</summary>
+    public static async Task<long> RoleId(ToolsApi api, string name)
+    {
+        var role = (await api.Roles.Get(new SearchDataQueryDto { Search = name })).FirstOrDefault();
+        return role?.Id ?? (await api.Roles.Add(new CreateUpdateRoleDto { Name = name })).Id;
+    }
+
+    /// <summary>A new file of that name, alone in a temporary folder.</summary>
+    public static string NewFile(string name, byte[] bytes)
+    {
+        var path = Path.Combine(Directory.CreateTempSubdirectory().FullName, name);
+        File.WriteAllBytes(path, bytes);
+        return path;
     }
 }
