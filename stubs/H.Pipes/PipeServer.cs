@@ -29,8 +29,8 @@ public sealed class PipeServer<T>(string pipeName) : IAsyncDisposable
         {
             try
             {
-                await using var stream = new NamedPipeServerStream(pipeName, PipeDirection.In, 1,
-                    PipeTransmissionMode.Byte, PipeOptions.Asynchronous);
+                await using var stream = new NamedPipeServerStream(pipeName, PipeDirection.In,
+                    NamedPipeServerStream.MaxAllowedServerInstances, PipeTransmissionMode.Byte, PipeOptions.Asynchronous);
                 await stream.WaitForConnectionAsync(_stop.Token);
                 await foreach (var message in PipeMessages.ReadAllAsync<T>(stream, _stop.Token))
                 {
@@ -43,7 +43,8 @@ public sealed class PipeServer<T>(string pipeName) : IAsyncDisposable
             }
             catch (IOException)
             {
-                // The client went away in the middle of a message: wait for the next one.
+                // The client went away in the middle of a message: wait a moment for the next one.
+                await Task.Delay(100);
             }
         }
     }

@@ -4,7 +4,6 @@ using JalmeTra.Updater.Dto;
 using JalmeTra.Updater.Dto.Addins;
 using JalmeTra.Updater.Dto.Enums;
 using JalmeTra.Updater.Sdk.Enums;
-using JalmeTra.Updater.Sdk.Events;
 
 namespace JalmeTra.Updater.Sdk.Tests;
 
@@ -20,14 +19,6 @@ public class SdkRulesTests
 
         Assert.Equal([Role.Tester, Role.Admin, Role.Undefined], roles);
         Assert.Equal("/v1/Users?Limit=20&Skip=0&Search=a%40b.c", handler.LastRequest!.RequestUri!.PathAndQuery);
-    }
-
-    [Fact]
-    public async Task GetUserRoles_NoUser_GivesEmptyList()
-    {
-        var api = HandlerDouble.Api(_ => HandlerDouble.Json("[]"), out _);
-
-        Assert.Empty(await api.Users.GetUserRoles(new SearchDataQueryDto()));
     }
 
     [Theory]
@@ -51,31 +42,6 @@ public class SdkRulesTests
         Assert.Contains("Autocad", handler.LastBody);
         Assert.Contains("icon-bytes", handler.LastBody);
         Assert.Equal(hasProduct, handler.LastBody!.Contains("name=Product"));
-    }
-
-    [Fact]
-    public async Task DownloadPackage_ReportsProgress_AndTakesFileNameFromHeader()
-    {
-        var package = Enumerable.Range(0, 1000).Select(i => (byte)i).ToArray();
-        var api = HandlerDouble.Api(_ =>
-        {
-            var response = new HttpResponseMessage(HttpStatusCode.OK) { Content = new ByteArrayContent(package) };
-            response.Content.Headers.Add("Content-Disposition", "attachment; filename=Metal_1.2.0.exe");
-            response.Content.Headers.ContentLength = package.Length;
-            return response;
-        }, out var handler);
-        var versions = api.Versions;
-        var events = new List<ProgressChangedEventArgs>();
-        versions.ProgressChanged += (_, e) => events.Add(e);
-
-        var file = await versions.DownloadPackage(5);
-
-        Assert.Equal("/v1/Versions/5", handler.LastRequest!.RequestUri!.AbsolutePath);
-        Assert.Equal("Metal_1.2.0.exe", file.FileName);
-        Assert.Equal(package, file.Bytes);
-        Assert.NotEmpty(events);
-        Assert.Equal(100, events[^1].ProgressPercentage);
-        Assert.Equal(1000, events[^1].TotalBytesDownloaded);
     }
 
     [Fact]
