@@ -211,6 +211,8 @@ public class ClientTests(ServerFixture server) : IClassFixture<ServerFixture>
         typeof(SettingVm).GetProperty(nameof(SettingVm.IsAutoUpdate))!.SetValue(setting, true);
         typeof(SettingVm).GetProperty(nameof(SettingVm.IsShowNotification))!.SetValue(setting, false);
         setting.ClearCache.Execute().Subscribe();
+        var stored = services.GetRequiredService<IApplicationSetting>();
+        await Until(() => stored.Value is { AutoUpdate: true, ShowNotification: false });
 
         var file = JObject.Parse(File.ReadAllText(TestClient.SettingsPath));
         Assert.Equal((true, false), ((bool)file["AutoUpdate"]!, (bool)file["ShowNotification"]!));
