@@ -125,31 +125,19 @@ public static class ServerApp
             return Results.Redirect($"{app.Configuration["ClientScheme"]}://auth?code={code}");
         });
 
-        app.MapGet("connect/token", (string? code) =>
+        // A code, or a refresh token, is taken once and exchanged for new tokens.
+        IResult Exchange(Dictionary<string, string> issued, string? secret, string name)
         {
             lock (store.Lock)
             {
-                if (code is null || !store.Codes.Remove(code, out var email))
-                {
-                    return Results.BadRequest("code");
-                }
-
-                return Results.Json(IssueToken(store, email, app.Configuration.GetValue("TokenLifetime", 3600)));
+                return secret is not null && issued.Remove(secret, out var email)
+                    ? Results.Json(IssueToken(store, email, app.Configuration.GetValue("TokenLifetime", 3600)))
+                    : Results.BadRequest(name);
             }
-        });
+        }
 
-        app.MapGet("connect/refresh", (string? refreshToken) =>
-        {
-            lock (store.Lock)
-            {
-                if (refreshToken is null || !store.RefreshTokens.Remove(refreshToken, out var email))
-                {
-                    return Results.BadRequest("refreshToken");
-                }
-
-                return Results.Json(IssueToken(store, email, app.Configuration.GetValue("TokenLifetime", 3600)));
-            }
-        });
+        app.MapGet("connect/token", (string? code) => Exchange(store.Codes, code, "code"));
+        app.MapGet("connect/refresh", (string? refreshToken) => Exchange(store.RefreshTokens, refreshToken, "refreshToken"));
     }
 
     /// <summary>

@@ -63,7 +63,7 @@ public class ClientTests(ServerFixture server) : IClassFixture<ServerFixture>
         _client.Regedit.Installed["Both"] = new Version(1, 0, 0);
         _client.Regedit.Installed["Current"] = new Version(2, 0, 0);
 
-        await using var services = await SignedIn("tester@example.org");
+        await using var services = await _client.SignedIn("tester@example.org");
         var box = services.GetRequiredService<UpdaterBoxVm>();
         await ToolOnTab(box, 1, "TestOnly");
         await ToolOnTab(box, 0, "Current");
@@ -83,7 +83,7 @@ public class ClientTests(ServerFixture server) : IClassFixture<ServerFixture>
     public async Task Download_InstallsIntoInstalled_ThenDeleteRemovesIt()
     {
         await AddTool("Rebar", "1.0.0", VersionType.Release);
-        await using var services = await SignedIn("user@example.org");
+        await using var services = await _client.SignedIn("user@example.org");
         var tool = await ReleaseTool(services, "Rebar");
         var cache = services.GetRequiredService<IToolsManager>();
 
@@ -103,7 +103,7 @@ public class ClientTests(ServerFixture server) : IClassFixture<ServerFixture>
     {
         await AddTool("Waiter", "1.0.0", VersionType.Release, appType: AppType.Autocad);
         _client.Processes.Running.Add(AppType.Autocad);
-        await using var services = await SignedIn("user@example.org");
+        await using var services = await _client.SignedIn("user@example.org");
         var tool = await ReleaseTool(services, "Waiter");
         var waiting = new List<bool>();
         services.GetRequiredService<IToolsLocalObserver>().PreparationToolInstalled.Subscribe(waiting.Add);
@@ -132,7 +132,7 @@ public class ClientTests(ServerFixture server) : IClassFixture<ServerFixture>
         await AddTool(name, "1.0.0", VersionType.Release, ("1.1.0", VersionType.Release));
         _client.Regedit.Installed[name] = new Version(1, 0, 0);
 
-        await using var services = await SignedIn("user@example.org", autoUpdate);
+        await using var services = await _client.SignedIn("user@example.org", autoUpdate);
         var tool = await ReleaseTool(services, name);
         await tool.WhenAnyValue(t => t.IsCanExecute).Where(can => can).FirstAsync().Timeout(Wait);
 
@@ -160,7 +160,7 @@ public class ClientTests(ServerFixture server) : IClassFixture<ServerFixture>
         // The host program runs, so that both tools wait, and neither changes the list while the
         // command walks it.
         _client.Processes.Running.Add(AppType.Revit);
-        await using var services = await SignedIn("user@example.org");
+        await using var services = await _client.SignedIn("user@example.org");
         var box = services.GetRequiredService<UpdaterBoxVm>();
         await ToolOnTab(box, 0, "First");
         await ToolOnTab(box, 0, "Second");
@@ -182,7 +182,7 @@ public class ClientTests(ServerFixture server) : IClassFixture<ServerFixture>
     {
         var admin = await server.SignedInApi("root@example.org");
         await ServerFixture.RoleId(admin, "Admin");
-        await using var services = await SignedIn("root@example.org");
+        await using var services = await _client.SignedIn("root@example.org");
         var manage = services.GetRequiredService<ManageVm>();
 
         manage.SelectedRole = "Admin";
@@ -201,7 +201,7 @@ public class ClientTests(ServerFixture server) : IClassFixture<ServerFixture>
     public async Task SettingVm_TogglesReachSettingsFile_ClearCacheEmptiesCache()
     {
         await AddTool("Cached", "1.0.0", VersionType.Release);
-        await using var services = await SignedIn("user@example.org");
+        await using var services = await _client.SignedIn("user@example.org");
         var tool = await ReleaseTool(services, "Cached");
         await tool.Download.Execute(tool.SelectedVersion!);
         var setting = services.GetRequiredService<SettingVm>();
@@ -231,13 +231,6 @@ public class ClientTests(ServerFixture server) : IClassFixture<ServerFixture>
         observer.SetOpenRequested();
 
         await requested;
-    }
-
-    private async Task<ServiceProvider> SignedIn(string email, bool autoUpdate = false)
-    {
-        var services = _client.Compose(autoUpdate);
-        await services.GetRequiredService<TokenService>().AuthorizeClient(await server.LoginLink(email));
-        return services;
     }
 
     private static Task<ToolVm> ReleaseTool(IServiceProvider services, string name) =>

@@ -55,7 +55,7 @@ public class ServicesTests(ServerFixture server) : IClassFixture<ServerFixture>
         var addin = (await admin.Addins.Add(new CreateUpdateAddinDto { Name = "Rebar", Title = "Арматура", Description = "d", Product = "Bars" }, ServerFixture.NewFile("i.png", [1]))).Id;
         await admin.Addins.UploadVersion(addin, new CreateUpdateVersionDto { Number = "1.0.0", ReleaseNotes = "r", Type = VersionType.Release }, ServerFixture.NewFile("Rebar_1.0.0.exe", [1]));
         await admin.Addins.UploadVersion(addin, new CreateUpdateVersionDto { Number = "1.1.0", ReleaseNotes = "rc", Type = VersionType.ReleaseCandidate }, ServerFixture.NewFile("Rebar_1.1.0.exe", [2]));
-        await using var services = await SignedInServices("viewer@example.org");
+        await using var services = await _client.SignedIn("viewer@example.org");
         var observer = services.GetRequiredService<IToolsRemoteObserver>();
         var tools = observer.ToolsRequested.FirstAsync().Timeout(TimeSpan.FromSeconds(10)).ToTask();
 
@@ -73,7 +73,7 @@ public class ServicesTests(ServerFixture server) : IClassFixture<ServerFixture>
     public async Task ApiManager_GivesAndTakesRole_FailsOnUnknownRole()
     {
         await ServerFixture.RoleId(await AdminApi(), "Admin");
-        await using var services = await SignedInServices("manager@example.org");
+        await using var services = await _client.SignedIn("manager@example.org");
         var api = services.GetRequiredService<IApiManager>();
 
         await api.AddRolesToUsers(["staff@example.org"], "Admin");
@@ -91,7 +91,7 @@ public class ServicesTests(ServerFixture server) : IClassFixture<ServerFixture>
         var admin = await AdminApi();
         var addin = (await admin.Addins.Add(new CreateUpdateAddinDto { Name = "Pack", Title = "t", Description = "d" }, ServerFixture.NewFile("i.png", [1]))).Id;
         await admin.Addins.UploadVersion(addin, new CreateUpdateVersionDto { Number = "2.0.0", ReleaseNotes = "r" }, ServerFixture.NewFile("Pack_2.0.0.exe", new byte[3000]));
-        await using var services = await SignedInServices("viewer@example.org");
+        await using var services = await _client.SignedIn("viewer@example.org");
         var manager = services.GetRequiredService<IToolsManager>();
         manager.ClearPackageCache();
         var progress = new List<ProgressInfo>();
@@ -122,7 +122,7 @@ public class ServicesTests(ServerFixture server) : IClassFixture<ServerFixture>
             { new ByteArrayContent([1]), "file", "../Evil_1.0.0.exe" }
         };
         (await client.PostAsync($"v1/Addins/{addin}/versions", form)).EnsureSuccessStatusCode();
-        await using var services = await SignedInServices("viewer@example.org");
+        await using var services = await _client.SignedIn("viewer@example.org");
         var manager = services.GetRequiredService<IToolsManager>();
         manager.GetExistPackage("1.0.0", "Evil");
 
@@ -176,13 +176,6 @@ public class ServicesTests(ServerFixture server) : IClassFixture<ServerFixture>
         updater.Start();
 
         Assert.True(await updater.Released.FirstAsync().Timeout(TimeSpan.FromSeconds(10)));
-    }
-
-    private async Task<ServiceProvider> SignedInServices(string email)
-    {
-        var services = _client.Compose();
-        await services.GetRequiredService<TokenService>().AuthorizeClient(await server.LoginLink(email));
-        return services;
     }
 
     private Task<ToolsApi> AdminApi() => server.SignedInApi("root@example.org");

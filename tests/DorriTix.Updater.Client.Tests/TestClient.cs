@@ -1,4 +1,5 @@
 using DorriTix.Updater.Client.Services.Abstractions;
+using DorriTix.Updater.Client.Services.Authorization;
 using JalmeTra.Updater.Tests.Shared;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
@@ -37,5 +38,13 @@ public class TestClient(ServerFixture server)
         services.AddSingleton<IProcessesObserver>(Processes);
         services.AddSingleton<IApplicationNotification>(Notification);
         return services.BuildServiceProvider();
+    }
+
+    /// <summary>The client composed and signed in, as from the link of the email's login.</summary>
+    public async Task<ServiceProvider> SignedIn(string email, bool autoUpdate = false)
+    {
+        var services = Compose(autoUpdate);
+        await services.GetRequiredService<TokenService>().AuthorizeClient(await server.LoginLink(email));
+        return services;
     }
 }
