@@ -85,6 +85,7 @@ public class ProcessesObserver : IProcessesObserver, IDisposable
 
         CheckRunningProcesses(AppType.Revit);
         CheckRunningProcesses(AppType.Autocad);
+        CheckRunningProcesses(AppType.Navisworks);
     }
 
     private void CheckRunningProcesses(AppType appType)

@@ -6,6 +6,7 @@ using DorriTix.Updater.Client.Services.Abstractions;
 using DorriTix.Updater.Client.Services.Authorization;
 using DorriTix.Updater.Client.Services.Enums;
 using DorriTix.Updater.Client.ViewModels;
+using H.Pipes;
 using JalmeTra.Updater.Dto;
 using JalmeTra.Updater.Dto.Addins;
 using JalmeTra.Updater.Dto.Enums;
@@ -231,6 +232,25 @@ public class ClientTests(ServerFixture server) : IClassFixture<ServerFixture>
         observer.SetOpenRequested();
 
         await requested;
+    }
+
+    [Fact]
+    public async Task SignInPipe_ListensAfterStartWithoutCachedToken()
+    {
+        await using var services = _client.Compose();
+        services.GetRequiredService<HostVm>();
+        services.GetRequiredService<AuthVm>().Authorized.OnNext(false);
+
+        AuthCode.StartPipeServer();
+        try
+        {
+            await using var pipe = new PipeClient<string>("BIMToolsBOX.Updater.Pipe.Name");
+            await pipe.ConnectAsync(new CancellationTokenSource(Wait).Token);
+        }
+        finally
+        {
+            AuthCode.StopPipeServer();
+        }
     }
 
     private static Task<ToolVm> ReleaseTool(IServiceProvider services, string name) =>

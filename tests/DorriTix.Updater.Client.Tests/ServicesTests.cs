@@ -1,3 +1,4 @@
+using System.Diagnostics;
 using System.Net.Http.Headers;
 using System.Reactive.Linq;
 using System.Reactive.Threading.Tasks;
@@ -9,6 +10,7 @@ using DorriTix.Updater.Client.Services.Enums;
 using DorriTix.Updater.Client.Services.Models;
 using JalmeTra.Updater.Dto;
 using JalmeTra.Updater.Dto.Addins;
+using JalmeTra.Updater.Dto.Enums;
 using JalmeTra.Updater.Dto.Products;
 using JalmeTra.Updater.Dto.Roles;
 using JalmeTra.Updater.Dto.Versions;
@@ -176,6 +178,24 @@ public class ServicesTests(ServerFixture server) : IClassFixture<ServerFixture>
         updater.Start();
 
         Assert.True(await updater.Released.FirstAsync().Timeout(TimeSpan.FromSeconds(10)));
+    }
+
+    [Fact]
+    public async Task ProcessesObserver_ReportsNavisworksExit()
+    {
+        // A copy of the system's sleep program runs under Navisworks' process name.
+        var sleep = Environment.GetEnvironmentVariable("PATH")!.Split(':').Select(d => Path.Combine(d, "sleep")).First(File.Exists);
+        var roamer = Path.Combine(Directory.CreateTempSubdirectory().FullName, "Roamer");
+        File.Copy(sleep, roamer);
+        using var process = Process.Start(roamer, "60");
+        using var observer = new ProcessesObserver();
+        var exited = observer.SpecifiedProcessesExited.Where(a => a == AppType.Navisworks).FirstAsync().Timeout(TimeSpan.FromSeconds(10)).ToTask();
+
+        observer.InitializeProcessesObserving();
+        Assert.True(SpinWait.SpinUntil(() => observer.IsProcessRunning(AppType.Navisworks), TimeSpan.FromSeconds(10)));
+        process.Kill();
+
+        await exited;
     }
 
     private Task<ToolsApi> AdminApi() => server.SignedInApi("root@example.org");

@@ -57,15 +57,16 @@ public static class AuthCode
     }
 
     // Токен, используемый для отмены операции сервера пайпа
-    private static readonly CancellationTokenSource TokenSource = new();
+    private static CancellationTokenSource _tokenSource = new();
 
     /// <summary>
     /// Запускает сервер пайпа.
     /// </summary>
     public static void StartPipeServer()
     {
-        // The token only affects whether the task starts; cancelling later does not end the
-        // infinite delay.
+        // Each start takes a fresh token, so a stop before this start does not block it;
+        // cancelling the token ends the wait below and the server is disposed.
+        var token = (_tokenSource = new CancellationTokenSource()).Token;
         Task.Run(async () =>
         {
             var server = new PipeServer<string>(PipeName);
@@ -87,17 +88,17 @@ public static class AuthCode
                 };
 
                 await server.StartAsync();
-                await Task.Delay(Timeout.Infinite);
+                await Task.Delay(Timeout.Infinite, token);
             }
             finally
             {
                 await server.DisposeAsync();
             }
-        }, TokenSource.Token);
+        }, token);
     }
 
     /// <summary>
     /// Останавливает сервер пайпа.
     /// </summary>
-    public static void StopPipeServer() => TokenSource.Cancel();
+    public static void StopPipeServer() => _tokenSource.Cancel();
 }
