@@ -1,5 +1,4 @@
 using System.Diagnostics;
-using System.Net.Http.Headers;
 using System.Reactive.Linq;
 using System.Reactive.Threading.Tasks;
 using System.Reflection;
@@ -116,8 +115,7 @@ public class ServicesTests(ServerFixture server) : IClassFixture<ServerFixture>
     {
         var admin = await AdminApi();
         var addin = (await admin.Addins.Add(new CreateUpdateAddinDto { Name = "Evil", Title = "t", Description = "d" }, ServerFixture.NewFile("i.png", [1]))).Id;
-        var client = new HttpClient { BaseAddress = server.Address };
-        client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", await server.AccessToken("root@example.org"));
+        var client = await server.SignedInClient("root@example.org");
         var form = new MultipartFormDataContent
         {
             { new StringContent("1.0.0"), "Number" }, { new StringContent("r"), "ReleaseNotes" }, { new StringContent("Release"), "Type" },

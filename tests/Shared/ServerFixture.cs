@@ -41,19 +41,22 @@ public sealed class ServerFixture : IAsyncLifetime
         return login.Headers.Location!.OriginalString;
     }
 
-    public async Task<string> AccessToken(string email)
+    private async Task<string> AccessToken(string email)
     {
         var code = Regex.Match(await LoginLink(email), "code=([^&]+)").Groups[1].Value;
         var token = JObject.Parse(await new HttpClient { BaseAddress = Address }.GetStringAsync("connect/token?code=" + code));
         return (string)token["access_token"]!;
     }
 
-    public async Task<ToolsApi> SignedInApi(string email)
+    /// <summary>A client of the server that sends the email's access token.</summary>
+    public async Task<HttpClient> SignedInClient(string email)
     {
         var client = new HttpClient { BaseAddress = Address };
         client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", await AccessToken(email));
-        return new ToolsApi(client);
+        return client;
     }
+
+    public async Task<ToolsApi> SignedInApi(string email) => new(await SignedInClient(email));
 
     /// <summary>The role's id; the role is added when the server lacks it.</summary>
     public static async Task<long> RoleId(ToolsApi api, string name)
