@@ -22,7 +22,7 @@ public class ProcessData : IDisposable
         // process has exited.
         ProcessName = _process.ProcessName;
     }
-        
+
     public string ProcessName { get; }
 
     public void Dispose()
