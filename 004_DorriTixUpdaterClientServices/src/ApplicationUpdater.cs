@@ -31,7 +31,7 @@ public class ApplicationUpdater : IApplicationUpdater
 
     private static readonly string? ApplicationName = System.Reflection.Assembly.GetEntryAssembly()?.GetName().Name;
 
-    private static readonly Version CurrentVersion = System.Reflection.Assembly.GetExecutingAssembly().GetName()
+    private static readonly Version CurrentVersion = System.Reflection.Assembly.GetEntryAssembly()?.GetName()
         .Version;
 
     private UpdateInfoEventArgs _updateInfoEventArgs;

@@ -1,3 +1,4 @@
+using System.Collections.Concurrent;
 using System.Diagnostics;
 using JalmeTra.Updater.Dto.Enums;
 using DorriTix.Updater.Client.Services.Abstractions;
@@ -11,7 +12,7 @@ namespace DorriTix.Updater.Client.Services;
 /// <inheritdoc />
 public class ProcessesObserver : IProcessesObserver, IDisposable
 {
-    private readonly Dictionary<int, ProcessData> _processes = new();
+    private readonly ConcurrentDictionary<int, ProcessData> _processes = new();
     private readonly Subject<AppType> _specifiedProcessesExited = new();
     private readonly string[] _processNames = [
         AppType.Revit.GetLabel()!,
@@ -80,7 +81,7 @@ public class ProcessesObserver : IProcessesObserver, IDisposable
         if (_processes.TryGetValue(processId, out var processData))
         {
             processData.Dispose();
-            _processes.Remove(processId);
+            _processes.TryRemove(processId, out _);
         }
 
         CheckRunningProcesses(AppType.Revit);

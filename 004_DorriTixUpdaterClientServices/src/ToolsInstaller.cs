@@ -48,7 +48,7 @@ public class ToolsInstaller : IToolsInstaller
 
     private void SharedOperation(string path, string errorMessage)
     {
-        var process = new Process();
+        using var process = new Process();
         var startInfo = new ProcessStartInfo
         {
             FileName = path,

@@ -48,7 +48,7 @@ public class ToolsRegedit : IToolsRegedit
         if (uninstallKey == null)
             return null!;
 
-        var toDeleteName = uninstallKey.GetSubKeyNames().FirstOrDefault(n => toolRegKey.Name.Contains(n));
+        var toDeleteName = uninstallKey.GetSubKeyNames().FirstOrDefault(n => toolRegKey.Name.EndsWith(@"\" + n, StringComparison.Ordinal));
 
         if (!string.IsNullOrEmpty(toDeleteName))
             uninstallKey.DeleteSubKey(toDeleteName);
@@ -99,6 +99,7 @@ public class ToolsRegedit : IToolsRegedit
 
             if (displayName == null)
             {
+                subKey?.Dispose();
                 continue;
             }
 
@@ -106,19 +107,22 @@ public class ToolsRegedit : IToolsRegedit
 
             if (strArray.Length < 2)
             {
+                subKey.Dispose();
                 continue;
             }
 
             var subName = strArray[0].Trim();
             var subVersion = strArray[1].Trim();
 
-            if (subName.Contains(name) && (subName.Length == name.Length || subName[name.Length] == '_'))
+            if (subName.StartsWith(name, StringComparison.Ordinal) && (subName.Length == name.Length || subName[name.Length] == '_'))
             {
                 if (version == null || subVersion == version)
                 {
                     return subKey;
                 }
             }
+
+            subKey.Dispose();
         }
 
         return null;

@@ -61,9 +61,10 @@ public class ToolsRemoteObserver : IToolsRemoteObserver, IDisposable
         var autoupdateInterval = TimeSpan.FromSeconds(updateInterval);
 
         // The first tick fires immediately. Concat runs one GetTools at a time, so a slow fetch
-        // delays the next one instead of overlapping it.
+        // delays the next one instead of overlapping it; a failed fetch is skipped and polling
+        // goes on.
         _disposable = Observable.Timer(TimeSpan.Zero, autoupdateInterval)
-            .Select(_ =>  Observable.StartAsync(GetTools))
+            .Select(_ =>  Observable.FromAsync(GetTools).Catch(Observable.Empty<IReadOnlyCollection<ToolInfo>>()))
             .Concat()
             .Subscribe(rs => _tools.OnNext(rs));
     }

@@ -2,11 +2,13 @@ using System.Diagnostics;
 using System.Reactive.Linq;
 using System.Reactive.Threading.Tasks;
 using System.Reflection;
+using BimLab.Api.Sdk.Utils;
 using DorriTix.Updater.Client.Services;
 using DorriTix.Updater.Client.Services.Abstractions;
 using DorriTix.Updater.Client.Services.Authorization;
 using DorriTix.Updater.Client.Services.Enums;
 using DorriTix.Updater.Client.Services.Models;
+using DorriTix.Updater.Client.Services.Models.Options;
 using JalmeTra.Updater.Dto;
 using JalmeTra.Updater.Dto.Addins;
 using JalmeTra.Updater.Dto.Enums;
@@ -18,6 +20,7 @@ using JalmeTra.Updater.Sdk.Enums;
 using JalmeTra.Updater.Tests.Shared;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Options;
 using Newtonsoft.Json.Linq;
 
 namespace DorriTix.Updater.Client.Tests;
@@ -49,6 +52,23 @@ public class ServicesTests(ServerFixture server) : IClassFixture<ServerFixture>
     }
 
     [Fact]
+    public async Task TokenRefresher_RefreshesAgain_AfterAFailedRefresh()
+    {
+        var token = await new HttpClient { BaseAddress = server.Address }.GetDataAsync<TokenData>(
+            "connect/token?code=" + (await server.LoginLink("viewer@example.org")).Split("code=")[1]);
+        // The first refresh meets a missing page, the next one the server.
+        var factory = new ClientsInTurn(new Uri(server.Address, "missing/"), server.Address);
+        using var refresher = new TokenRefresher(Options.Create(new AuthorizationOption
+            { LoginPath = "connect/login", TokenPath = "connect/token", RefreshPath = "connect/refresh" }), factory);
+
+        token.ExpiresIn = 1;
+        refresher.Use(token);
+
+        Assert.True(SpinWait.SpinUntil(() => refresher.GetToken() != token.AccessToken, TimeSpan.FromSeconds(10)));
+        Assert.Equal(2, factory.Created);
+    }
+
+    [Fact]
     public async Task Polling_BuildsToolInfo_WithProductLinks_AndVersionsNewestFirst()
     {
         var admin = await AdminApi();
@@ -68,6 +88,23 @@ public class ServicesTests(ServerFixture server) : IClassFixture<ServerFixture>
         Assert.Equal(["1.1.0", "1.0.0"], tool.Versions.Select(v => v.ToString()));
         Assert.Equal((new Version(1, 1, 0), new Version(1, 0, 0), new Version(1, 1, 0)), (tool.ActualVersion!.Version, tool.MasterVersion, tool.DevelopVersion));
         Assert.Equal(2, tool.VersionCount);
+    }
+
+    [Fact]
+    public async Task Polling_GoesOn_AfterAFailedPoll()
+    {
+        // No cached token: the polls are refused until the sign-in.
+        File.Delete(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "JalmeTra_BOX", "cache"));
+        await using var services = _client.Compose();
+        var observer = services.GetRequiredService<IToolsRemoteObserver>();
+        var tools = observer.ToolsRequested.FirstAsync().Timeout(TimeSpan.FromSeconds(10)).ToTask();
+
+        observer.InitializeRemoteToolsObserving(new ConfigurationBuilder()
+            .AddInMemoryCollection(new Dictionary<string, string?> { ["UpdateInterval"] = "1" }).Build());
+        await Task.Delay(500);
+        await services.GetRequiredService<TokenService>().AuthorizeClient(await server.LoginLink("viewer@example.org"));
+
+        await tools;
     }
 
     [Fact]
@@ -176,6 +213,8 @@ public class ServicesTests(ServerFixture server) : IClassFixture<ServerFixture>
         updater.Start();
 
         Assert.True(await updater.Released.FirstAsync().Timeout(TimeSpan.FromSeconds(10)));
+        // The running program's version is recorded under its name.
+        Assert.Equal(Assembly.GetEntryAssembly()!.GetName().Version, _client.Regedit.Installed[Assembly.GetEntryAssembly()!.GetName().Name!]);
     }
 
     [Fact]
@@ -197,4 +236,12 @@ public class ServicesTests(ServerFixture server) : IClassFixture<ServerFixture>
     }
 
     private Task<ToolsApi> AdminApi() => server.SignedInApi("root@example.org");
+
+    /// <summary>Clients of the given addresses in turn, the last one from then on.</summary>
+    private sealed class ClientsInTurn(params Uri[] addresses) : IHttpClientFactory
+    {
+        public int Created { get; private set; }
+
+        public HttpClient CreateClient(string name) => new() { BaseAddress = addresses[Math.Min(Created++, addresses.Length - 1)] };
+    }
 }

@@ -45,7 +45,7 @@ namespace JalmeTra.Updater.Sdk.Internal
         {
             // Completing on headers lets the body be streamed below, so progress can be reported
             // as it arrives; errors are raised before any body is read.
-            var resp = await _client.GetAsync($"{BaseEndpoint}/{id}", HttpCompletionOption.ResponseHeadersRead, cancellationToken);
+            using var resp = await _client.GetAsync($"{BaseEndpoint}/{id}", HttpCompletionOption.ResponseHeadersRead, cancellationToken);
             await resp.HandleErrorAsync();
 
             // The header is checked first, so a missing file name fails before the body is

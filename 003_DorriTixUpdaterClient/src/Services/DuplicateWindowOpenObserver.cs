@@ -46,8 +46,8 @@ public class DuplicateWindowOpenObserver : IDuplicateWindowOpenObserver
                 server.MessageReceived += (_, _) => { WindowOpenRequested.OnNext(Unit.Default); };
 
                 await server.StartAsync();
-                // Keeps the server alive for the life of the app.
-                await Task.Delay(Timeout.InfiniteTimeSpan);
+                // Keeps the server alive until the observer is disposed.
+                await Task.Delay(Timeout.InfiniteTimeSpan, _tokenSource.Token);
             }
             finally
             {

@@ -34,8 +34,8 @@ public class AuthVm : ReactiveObject
         // dispatcher.
         AuthorizeCommand = ReactiveCommand.CreateFromTask(async () =>
         {
-            // Disables the command for the whole sign-in; it is reset only on error in the shown
-            // code.
+            // Disables the command for the whole sign-in; it is enabled again when the sign-in ends,
+            // on success below or on error.
             CanAuthorize = false;
             // The pipe server must be listening before the browser opens so the returned code is
             // not missed.
@@ -58,7 +58,7 @@ public class AuthVm : ReactiveObject
             AuthCode.StopPipeServer();
         });
 
-        AuthorizeCommand.Do(_ => Application.Current.Dispatcher.Invoke(() => CanAuthorize = true));
+        AuthorizeCommand.Subscribe(_ => Application.Current.Dispatcher.Invoke(() => CanAuthorize = true));
 
     }
 

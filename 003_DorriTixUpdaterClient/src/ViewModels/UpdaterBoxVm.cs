@@ -90,13 +90,13 @@ public class UpdaterBoxVm : ReactiveObject
     private void ConnectSourceToUiCollections()
     {
         _progressApps.Connect()
-            .Bind(out _progressAppsCollection)
             .ObserveOn(RxApp.MainThreadScheduler)
+            .Bind(out _progressAppsCollection)
             .Subscribe();
 
         _productBoxes.Connect()
-            .Bind(out _productBoxesCollection)
             .ObserveOn(RxApp.MainThreadScheduler)
+            .Bind(out _productBoxesCollection)
             .Subscribe();
     }
 }

@@ -131,7 +131,9 @@ public class TokenRefresher : IDisposable
 
     private async void OnElapsed(object sender, ElapsedEventArgs e)
     {
-        await Refresh();
+        // A failed refresh keeps the token data, so the timer is started again for the next try.
+        if (!await Refresh())
+            _timer.Start();
     }
 
     private void StartCheckProcess()
