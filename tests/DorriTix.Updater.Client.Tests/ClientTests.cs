@@ -33,11 +33,7 @@ public class ClientTests(ServerFixture server) : IClassFixture<ServerFixture>
     public async Task Host_ShowsSignIn_ThenAfterSignInFromLink_ReleaseBoxListsServerTools()
     {
         await AddTool("HostTool", "1.0.0", VersionType.Release);
-        var cache = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "JalmeTra_BOX", "cache");
-        if (File.Exists(cache))
-        {
-            File.Delete(cache);
-        }
+        TestClient.ForgetCachedToken();
 
         await using var services = _client.Compose();
         var host = services.GetRequiredService<HostVm>();

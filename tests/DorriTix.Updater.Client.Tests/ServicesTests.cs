@@ -2,7 +2,6 @@ using System.Diagnostics;
 using System.Reactive.Linq;
 using System.Reactive.Threading.Tasks;
 using System.Reflection;
-using BimLab.Api.Sdk.Utils;
 using DorriTix.Updater.Client.Services;
 using DorriTix.Updater.Client.Services.Abstractions;
 using DorriTix.Updater.Client.Services.Authorization;
@@ -54,8 +53,7 @@ public class ServicesTests(ServerFixture server) : IClassFixture<ServerFixture>
     [Fact]
     public async Task TokenRefresher_RefreshesAgain_AfterAFailedRefresh()
     {
-        var token = await new HttpClient { BaseAddress = server.Address }.GetDataAsync<TokenData>(
-            "connect/token?code=" + (await server.LoginLink("viewer@example.org")).Split("code=")[1]);
+        var token = (await server.Token("viewer@example.org")).ToObject<TokenData>()!;
         // The first refresh meets a missing page, the next one the server.
         var factory = new ClientsInTurn(new Uri(server.Address, "missing/"), server.Address);
         using var refresher = new TokenRefresher(Options.Create(new AuthorizationOption
@@ -94,7 +92,7 @@ public class ServicesTests(ServerFixture server) : IClassFixture<ServerFixture>
     public async Task Polling_GoesOn_AfterAFailedPoll()
     {
         // No cached token: the polls are refused until the sign-in.
-        File.Delete(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "JalmeTra_BOX", "cache"));
+        TestClient.ForgetCachedToken();
         await using var services = _client.Compose();
         var observer = services.GetRequiredService<IToolsRemoteObserver>();
         var tools = observer.ToolsRequested.FirstAsync().Timeout(TimeSpan.FromSeconds(10)).ToTask();
@@ -206,7 +204,8 @@ public class ServicesTests(ServerFixture server) : IClassFixture<ServerFixture>
     public async Task ApplicationUpdater_PublishesReleased_ForNewerFeedVersion()
     {
         File.WriteAllText(Path.Combine(server.UpdatesFolder, "feed.xml"), "<item><version>99.0.0.0</version><url>Setup.exe</url></item>");
-        _client.Regedit.SetInstallToolVersion(Assembly.GetEntryAssembly()!.GetName().Name!, new Version(1, 0, 0, 0));
+        var program = Assembly.GetEntryAssembly()!.GetName();
+        _client.Regedit.SetInstallToolVersion(program.Name!, new Version(1, 0, 0, 0));
         await using var services = _client.Compose();
         var updater = services.GetRequiredService<IApplicationUpdater>();
 
@@ -214,7 +213,7 @@ public class ServicesTests(ServerFixture server) : IClassFixture<ServerFixture>
 
         Assert.True(await updater.Released.FirstAsync().Timeout(TimeSpan.FromSeconds(10)));
         // The running program's version is recorded under its name.
-        Assert.Equal(Assembly.GetEntryAssembly()!.GetName().Version, _client.Regedit.Installed[Assembly.GetEntryAssembly()!.GetName().Name!]);
+        Assert.Equal(program.Version, _client.Regedit.Installed[program.Name!]);
     }
 
     [Fact]

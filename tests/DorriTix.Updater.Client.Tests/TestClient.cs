@@ -20,6 +20,16 @@ public class TestClient(ServerFixture server)
     public InstallerDouble Installer => _installer ??= new InstallerDouble(Regedit);
     private InstallerDouble? _installer;
 
+    /// <summary>Drops the sign-in that a start would take from the token cache.</summary>
+    public static void ForgetCachedToken()
+    {
+        var cache = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "JalmeTra_BOX", "cache");
+        if (File.Exists(cache))
+        {
+            File.Delete(cache);
+        }
+    }
+
     public ServiceProvider Compose(bool autoUpdate = false, bool showNotification = true)
     {
         File.WriteAllText(SettingsPath, $$"""{"AutoUpdate":{{autoUpdate.ToString().ToLower()}},"ShowNotification":{{showNotification.ToString().ToLower()}},"NotificationPosition":"BottomRight"}""");

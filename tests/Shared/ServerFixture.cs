@@ -41,12 +41,14 @@ public sealed class ServerFixture : IAsyncLifetime
         return login.Headers.Location!.OriginalString;
     }
 
-    private async Task<string> AccessToken(string email)
+    /// <summary>The token response for the email's login code, as the client receives it.</summary>
+    public async Task<JObject> Token(string email)
     {
         var code = Regex.Match(await LoginLink(email), "code=([^&]+)").Groups[1].Value;
-        var token = JObject.Parse(await new HttpClient { BaseAddress = Address }.GetStringAsync("connect/token?code=" + code));
-        return (string)token["access_token"]!;
+        return JObject.Parse(await new HttpClient { BaseAddress = Address }.GetStringAsync("connect/token?code=" + code));
     }
+
+    private async Task<string> AccessToken(string email) => (string)(await Token(email))["access_token"]!;
 
     /// <summary>A client of the server that sends the email's access token.</summary>
     public async Task<HttpClient> SignedInClient(string email)
