@@ -58,7 +58,7 @@ public class ApplicationNotification : IApplicationNotification
 
         await _notificationManager.ShowAsync(new NotificationContent
         {
-            Title = "JalmeTra BOX",
+            Title = Constants.ProductName,
             Message = message,
             Type = NotificationType.Information,
         },
@@ -68,7 +68,7 @@ public class ApplicationNotification : IApplicationNotification
     {
         await _notificationManager.ShowAsync(new NotificationContent
         {
-            Title = "JalmeTra BOX",
+            Title = Constants.ProductName,
             Message = message,
             Type = NotificationType.Information
         },
@@ -82,7 +82,7 @@ public class ApplicationNotification : IApplicationNotification
     {
         await _notificationManager.ShowAsync(guid, new NotificationContent
         {
-            Title = "JalmeTra BOX",
+            Title = Constants.ProductName,
             Message = message,
             Type = NotificationType.Information
         },
@@ -92,7 +92,7 @@ public class ApplicationNotification : IApplicationNotification
     {
         await _notificationManager.ShowAsync(new NotificationContent
         {
-            Title = "JalmeTra BOX",
+            Title = Constants.ProductName,
             Message = data,
             Type = NotificationType.Success
         },
@@ -103,7 +103,7 @@ public class ApplicationNotification : IApplicationNotification
     {
         await _notificationManager.ShowAsync(new NotificationContent
         {
-            Title = "JalmeTra BOX",
+            Title = Constants.ProductName,
             Message = data,
             Type = NotificationType.Warning
         },
@@ -114,7 +114,7 @@ public class ApplicationNotification : IApplicationNotification
     {
         await _notificationManager.ShowAsync(new NotificationContent
         {
-            Title = "JalmeTra BOX",
+            Title = Constants.ProductName,
             Message = data,
             Type = NotificationType.Error
         },

@@ -19,7 +19,7 @@ public class ToolsManager : IToolsManager
 
         _packagesDistribution = Path.Combine(
             Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
-            "JalmeTra BOX".Replace(" ", "_"),
+            Constants.ProductName.Replace(" ", "_"),
             "Distributions");
     }
 

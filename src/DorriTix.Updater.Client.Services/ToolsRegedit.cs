@@ -1,6 +1,7 @@
 using System.Runtime.Versioning;
 using Microsoft.Win32;
 using DorriTix.Updater.Client.Services.Abstractions;
+using DorriTix.Updater.Client.Services.Models;
 
 namespace DorriTix.Updater.Client.Services;
 
@@ -30,7 +31,7 @@ public class ToolsRegedit : IToolsRegedit
             
             if (!string.IsNullOrEmpty(uninstallString))
             {
-                uninstallString = uninstallString.Trim('\"');
+                uninstallString = uninstallString.Trim(Constants.DoubleQuotes);
 
                 if (File.Exists(uninstallString))
                     return uninstallString;
@@ -43,7 +44,7 @@ public class ToolsRegedit : IToolsRegedit
 
         //удаление записи об установке из реестра
         //возвращение null для последующей установки
-        using var uninstallKey = Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\Uninstall", true);
+        using var uninstallKey = Registry.CurrentUser.OpenSubKey(Constants.SubKeyInstallTools, true);
 
         if (uninstallKey == null)
             return null!;
@@ -86,7 +87,7 @@ public class ToolsRegedit : IToolsRegedit
         if (string.IsNullOrWhiteSpace(name))
             return null;
 
-        using var unistallKey = Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\Uninstall");
+        using var unistallKey = Registry.CurrentUser.OpenSubKey(Constants.SubKeyInstallTools);
 
         if (unistallKey == null)
             return null;

@@ -6,6 +6,7 @@ using System.Text.Json;
 using System.Timers;
 using BimLab.Api.Sdk.Utils;
 using Microsoft.Extensions.Options;
+using DorriTix.Updater.Client.Services.Models;
 using DorriTix.Updater.Client.Services.Models.Options;
 using Timer = System.Timers.Timer;
 
@@ -30,7 +31,7 @@ public class TokenRefresher : IDisposable
 
     public TokenRefresher(IOptions<AuthorizationOption> authorization, IHttpClientFactory httpClientFactory)
     {
-        _tokenCacheDirectory = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "JalmeTra BOX".Replace(" ", "_"));
+        _tokenCacheDirectory = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), Constants.ProductName.Replace(" ", "_"));
         _cacheFilePath = Path.Combine(_tokenCacheDirectory, "cache");
         
         _authorization = authorization.Value;

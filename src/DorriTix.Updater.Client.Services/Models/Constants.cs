@@ -4,11 +4,7 @@ public static class Constants
 {
     public const string ProductName = "JalmeTra BOX";
 
-    /// <summary>
-    /// The product name is repeated inline here, so changing ProductName does not update this
-    /// label.
-    /// </summary>
-    public static readonly string UpdateButtonName=$"ОБНОВИТЬ {"JalmeTra BOX".ToUpper()}";
+    public static readonly string UpdateButtonName=$"ОБНОВИТЬ {ProductName.ToUpper()}";
 
     public const string TesterRole = "Tester";
 

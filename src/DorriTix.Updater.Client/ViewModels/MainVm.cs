@@ -1,6 +1,7 @@
 using System.Reactive;
 using System.Reactive.Linq;
 using DorriTix.Updater.Client.Services.Abstractions;
+using DorriTix.Updater.Client.Services.Models;
 using ReactiveUI;
 using ReactiveUI.Fody.Helpers;
 
@@ -44,7 +45,7 @@ public class MainVm : ReactiveObject
                 if (!status)
                 {
                     IconPath = "pack://application:,,,/;component/Resources/Tray.ico";
-                    ToolTip = "JalmeTra BOX";
+                    ToolTip = Constants.ProductName;
                     return;
                 }
 

@@ -1,5 +1,6 @@
 using DynamicData;
 using DorriTix.Updater.Client.Services.Abstractions;
+using DorriTix.Updater.Client.Services.Models;
 using ReactiveUI.Fody.Helpers;
 using Serilog;
 
@@ -33,7 +34,7 @@ public class ManageVm : ReactiveObject
         RoleEmails = string.Empty;
         // The default must match one of the seeded roles below or the selector starts with no
         // valid choice.
-        SelectedRole = "Tester";
+        SelectedRole = Constants.TesterRole;
 
         AddRole = ReactiveCommand.CreateFromTask(async () =>
         {
@@ -73,6 +74,6 @@ public class ManageVm : ReactiveObject
             .Bind(out _rolesCollection)
             .Subscribe();
 
-        _roles.AddRange(["Tester", "Admin"]);
+        _roles.AddRange([Constants.TesterRole, Constants.AdminRole]);
     }
 }

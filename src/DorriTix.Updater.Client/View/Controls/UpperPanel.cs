@@ -1,6 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
+using DorriTix.Updater.Client.Services.Models;
 
 namespace DorriTix.Updater.Client.View.Controls;
 
@@ -23,7 +24,7 @@ public class UpperPanel : DockPanel
         close.Click += (_, _) => Command?.Execute(CommandParameter ?? Window.GetWindow(this));
         SetDock(close, Dock.Right);
         Children.Add(close);
-        Children.Add(new TextBlock { Text = "JalmeTra BOX", Margin = new Thickness(8, 4, 8, 4), VerticalAlignment = VerticalAlignment.Center });
+        Children.Add(new TextBlock { Text = Constants.ProductName, Margin = new Thickness(8, 4, 8, 4), VerticalAlignment = VerticalAlignment.Center });
         MouseLeftButtonDown += (_, e) =>
         {
             if (e.ButtonState == MouseButtonState.Pressed)
