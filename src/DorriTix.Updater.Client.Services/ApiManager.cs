@@ -29,22 +29,22 @@ public class ApiManager : IApiManager
 
     public async Task AddRolesToUsers(ICollection<string> emails, string role)
     {
-        var roleDto = await GetRoleId(role);
+        var roleId = await GetRoleId(role);
 
         await _serviceProvider.GetServiceOrThrow<ToolsApi>().Users.AddRoleToUsers(new Dto.Users.UpdateRoleForUsersDto
         {
             Emails = emails,
-            RoleId = roleDto
+            RoleId = roleId
         });
     }
     public async Task RemoveRoleFromUsers(ICollection<string> emails, string role)
     {
-        var roleDto = await GetRoleId(role);
+        var roleId = await GetRoleId(role);
 
         await _serviceProvider.GetServiceOrThrow<ToolsApi>().Users.RemoveRoleFromUsers(new Dto.Users.UpdateRoleForUsersDto
         {
             Emails = emails,
-            RoleId = roleDto
+            RoleId = roleId
         });
     }
 
@@ -84,8 +84,8 @@ public class ApiManager : IApiManager
             throw new Exception("Роль не найдена");
         }
 
-        var roleDto = roles.First().Id;
+        var roleId = roles.First().Id;
 
-        return roleDto;
+        return roleId;
     }
 }

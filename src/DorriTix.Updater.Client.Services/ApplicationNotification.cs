@@ -99,7 +99,7 @@ public class ApplicationNotification : IApplicationNotification
         expirationTime: TimeSpan.FromMilliseconds(_notificationOptions.Value.SuccessExpirationTime));
 
     }
-    public async void ShowWarring(string data)
+    public async void ShowWarning(string data)
     {
         await _notificationManager.ShowAsync(new NotificationContent
         {

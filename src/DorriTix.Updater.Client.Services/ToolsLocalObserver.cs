@@ -13,8 +13,8 @@ namespace DorriTix.Updater.Client.Services
         private readonly HashSet<string> _queueTools = [];
 
         private bool _disposedValue;
-        private FileSystemWatcher _fileSystemWatcherRealise;
-        private FileSystemWatcher _fileSystemWatcherPreRealise;
+        private FileSystemWatcher _fileSystemWatcherRelease;
+        private FileSystemWatcher _fileSystemWatcherPreRelease;
 
         public Subject<ToolInstallInfo> ToolInstalled { get; } = new();
         public Subject<ToolInstallInfo> ToolUninstalled { get; } = new();
@@ -58,23 +58,23 @@ namespace DorriTix.Updater.Client.Services
 
         void SubscribeFileChanged()
         {
-            var macApp = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
-            var autodeskRealisePath = Path.Combine(macApp, @"Autodesk\ApplicationPlugins");
-            var autodeskPreRealisePath = Path.Combine(macApp, @"Autodesk\Revit\Addins");
+            var appData = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
+            var autodeskReleasePath = Path.Combine(appData, @"Autodesk\ApplicationPlugins");
+            var autodeskPreReleasePath = Path.Combine(appData, @"Autodesk\Revit\Addins");
 
             // FileSystemWatcher throws on a missing directory, so both folders must exist before
             // the watchers are built.
-            if (!Directory.Exists(autodeskRealisePath))
+            if (!Directory.Exists(autodeskReleasePath))
             {
-                Directory.CreateDirectory(autodeskRealisePath);
+                Directory.CreateDirectory(autodeskReleasePath);
             }
 
-            if (!Directory.Exists(autodeskPreRealisePath))
+            if (!Directory.Exists(autodeskPreReleasePath))
             {
-                Directory.CreateDirectory(autodeskPreRealisePath);
+                Directory.CreateDirectory(autodeskPreReleasePath);
             }
 
-            _fileSystemWatcherRealise = new FileSystemWatcher(autodeskRealisePath)
+            _fileSystemWatcherRelease = new FileSystemWatcher(autodeskReleasePath)
             {
                 NotifyFilter = NotifyFilters.FileName
                     | NotifyFilters.DirectoryName,
@@ -82,7 +82,7 @@ namespace DorriTix.Updater.Client.Services
                 IncludeSubdirectories = true
             };
 
-            _fileSystemWatcherPreRealise = new FileSystemWatcher(autodeskPreRealisePath)
+            _fileSystemWatcherPreRelease = new FileSystemWatcher(autodeskPreReleasePath)
             {
                 NotifyFilter = NotifyFilters.FileName
                     | NotifyFilters.DirectoryName,
@@ -96,14 +96,14 @@ namespace DorriTix.Updater.Client.Services
             // never reported. Throttle emits on a timer thread, not the caller's thread.
             InstallFolderChanged = Observable.Merge(
                 Observable.FromEventPattern<FileSystemEventHandler, FileSystemEventArgs>(
-                        h => _fileSystemWatcherRealise.Deleted += h,
-                        h => _fileSystemWatcherRealise.Deleted -= h)
+                        h => _fileSystemWatcherRelease.Deleted += h,
+                        h => _fileSystemWatcherRelease.Deleted -= h)
                     .Throttle(TimeSpan.FromMilliseconds(2000))
                     .Select(_ => Unit.Default),
 
                 Observable.FromEventPattern<FileSystemEventHandler, FileSystemEventArgs>(
-                        h => _fileSystemWatcherPreRealise.Deleted += h,
-                        h => _fileSystemWatcherPreRealise.Deleted -= h)
+                        h => _fileSystemWatcherPreRelease.Deleted += h,
+                        h => _fileSystemWatcherPreRelease.Deleted -= h)
                     .Throttle(TimeSpan.FromMilliseconds(2000))
                     .Select(_ => Unit.Default)
             );
@@ -116,8 +116,8 @@ namespace DorriTix.Updater.Client.Services
             {
                 if (disposing)
                 {
-                    _fileSystemWatcherRealise.Dispose();
-                    _fileSystemWatcherPreRealise.Dispose();
+                    _fileSystemWatcherRelease.Dispose();
+                    _fileSystemWatcherPreRelease.Dispose();
                     ToolInstalled.Dispose();
                     ToolUninstalled.Dispose();
                     ToolProgressChanged.Dispose();

@@ -87,14 +87,14 @@ public class ToolsRegedit : IToolsRegedit
         if (string.IsNullOrWhiteSpace(name))
             return null;
 
-        using var unistallKey = Registry.CurrentUser.OpenSubKey(Constants.SubKeyInstallTools);
+        using var uninstallKey = Registry.CurrentUser.OpenSubKey(Constants.SubKeyInstallTools);
 
-        if (unistallKey == null)
+        if (uninstallKey == null)
             return null;
 
-        foreach (string subkeyName in unistallKey.GetSubKeyNames())
+        foreach (string subkeyName in uninstallKey.GetSubKeyNames())
         {
-            RegistryKey subKey = unistallKey.OpenSubKey(subkeyName, isWritable);
+            RegistryKey subKey = uninstallKey.OpenSubKey(subkeyName, isWritable);
 
             var displayName = (string)subKey?.GetValue(DisplayName);
 
@@ -104,16 +104,16 @@ public class ToolsRegedit : IToolsRegedit
                 continue;
             }
 
-            string[] strArray = displayName.Split("version", StringSplitOptions.RemoveEmptyEntries);
+            string[] displayNameParts = displayName.Split("version", StringSplitOptions.RemoveEmptyEntries);
 
-            if (strArray.Length < 2)
+            if (displayNameParts.Length < 2)
             {
                 subKey.Dispose();
                 continue;
             }
 
-            var subName = strArray[0].Trim();
-            var subVersion = strArray[1].Trim();
+            var subName = displayNameParts[0].Trim();
+            var subVersion = displayNameParts[1].Trim();
 
             if (subName.StartsWith(name, StringComparison.Ordinal) && (subName.Length == name.Length || subName[name.Length] == '_'))
             {

@@ -89,8 +89,8 @@ public class ToolsRemoteObserver : IToolsRemoteObserver, IDisposable
             {
                 // The first element is taken as the actual version, so it depends on the order the
                 // server returns.
-                VersionDto actualVersionByType = versions.FirstOrDefault(); 
-                toolInfos.Add(CreateToolInfo(addin, actualVersionByType, versions, _products));
+                VersionDto actualVersion = versions.FirstOrDefault(); 
+                toolInfos.Add(CreateToolInfo(addin, actualVersion, versions, _products));
             }
         }
 

@@ -62,7 +62,7 @@ public class NotificationDouble : IApplicationNotification
     public void ShowInfo(string message, Action okClick, TimeSpan? expirationTime = null) => Shown.Add((message, false));
     public void ShowInfo(Guid guid, string message, TimeSpan? expirationTime = null) => Shown.Add((message, false));
     public void ShowSuccess(string data) => Shown.Add((data, false));
-    public void ShowWarring(string data) => Shown.Add((data, false));
+    public void ShowWarning(string data) => Shown.Add((data, false));
     public void ShowError(string data) => Shown.Add((data, false));
     public Task Close(Guid guid) => Task.CompletedTask;
     public Task CloseAll() => Task.CompletedTask;

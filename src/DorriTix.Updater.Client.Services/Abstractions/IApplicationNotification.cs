@@ -15,7 +15,7 @@ public interface IApplicationNotification
     void ShowInfo(string message, Action okClick, TimeSpan? expirationTime = default);
     void ShowInfo(Guid guid, string message, TimeSpan? expirationTime = default);
     void ShowSuccess(string data);
-    void ShowWarring(string data);
+    void ShowWarning(string data);
     void ShowError(string data);
     Task Close(Guid guid);
     Task CloseAll();

@@ -43,7 +43,7 @@ public partial class HostWindow : IHidable
 				view => view.UpdateContent.Visibility, new BooleanToVisibilityTypeConverter())
 				.DisposeWith(disposables);
 
-			this.BindCommand(ViewModel, vm => vm.UpdateApplication, tool => tool.UpdateBtn)
+			this.BindCommand(ViewModel, vm => vm.UpdateApplication, view => view.UpdateBtn)
 				.DisposeWith(disposables);
 
 			this.BindCommand(ViewModel, vm => vm.Close, view => view.UpperPanel)

@@ -26,42 +26,42 @@ public partial class Product : ReactiveUserControl<ProductVm>
         {
             this.BindCommand(ViewModel,
                     vm => vm.UpdateAll,
-                    tool => tool.UpdateAllBtn)
+                    view => view.UpdateAllBtn)
                 .DisposeWith(disposables);
             this.BindCommand(ViewModel,
                     vm => vm.OpenTelegram,
-                    tool => tool.Telegram)
+                    view => view.Telegram)
                 .DisposeWith(disposables);
             this.BindCommand(ViewModel,
                     vm => vm.OpenWebSite,
-                    tool => tool.WebSite)
+                    view => view.WebSite)
                 .DisposeWith(disposables);
             // Two-way binding: text written into the block would flow back to ProductName.
             this.Bind(ViewModel,
                     vm => vm.ProductName,
-                    tool => tool.ProductNameTextBlock.Text)
+                    view => view.ProductNameTextBlock.Text)
                 .DisposeWith(disposables);
             this.OneWayBind(ViewModel,
                     vm => vm.Tools,
-                    tool => tool.ToolsItemsControl.ItemsSource)
+                    view => view.ToolsItemsControl.ItemsSource)
                 .DisposeWith(disposables);
             this.OneWayBind(ViewModel,
                     vm => vm.ShowUpdateAllButton,
-                    tool => tool.UpdateAllBtn.Visibility,
+                    view => view.UpdateAllBtn.Visibility,
                     x => x.BooleanToVisibility())
                 .DisposeWith(disposables);
             // A null or empty Telegram link hides its button instead of showing one that has
             // nowhere to go.
             this.OneWayBind(ViewModel,
                     vm => vm.ProductTelegram,
-                    tool => tool.Telegram.Visibility,
+                    view => view.Telegram.Visibility,
                     x => (!string.IsNullOrEmpty(x)).BooleanToVisibility())
                 .DisposeWith(disposables);
             // Same rule as the Telegram button: the web site button shows only when a link is
             // present.
             this.OneWayBind(ViewModel,
                     vm => vm.ProductWebSite,
-                    tool => tool.WebSite.Visibility,
+                    view => view.WebSite.Visibility,
                     x => (!string.IsNullOrEmpty(x)).BooleanToVisibility())
                 .DisposeWith(disposables);
         });

@@ -38,10 +38,10 @@ public partial class SettingControl : ReactiveUserControl<SettingVm>
                 .DisposeWith(disposables);
             this.BindCommand(ViewModel,
                 vm => vm.Quit,
-                tool => tool.CloseBtn).DisposeWith(disposables);
+                view => view.CloseBtn).DisposeWith(disposables);
             this.BindCommand(ViewModel,
                     vm => vm.ClearCache,
-                    tool => tool.ClearCache)
+                    view => view.ClearCache)
                 .DisposeWith(disposables);
             // Each corner border gets its opacity from comparing the current position with its own
             // corner, so the chosen one stands out from the other three.

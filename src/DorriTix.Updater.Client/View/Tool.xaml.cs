@@ -36,7 +36,7 @@ namespace DorriTix.Updater.Client.View
 
                 // Null release notes pass through as a null source instead of reaching
                 // SplitString.
-                this.OneWayBind(ViewModel, vm => vm.SelectedVersion.ReleaseNotes, v => v.ItemsControlRealise.ItemsSource, 
+                this.OneWayBind(ViewModel, vm => vm.SelectedVersion.ReleaseNotes, v => v.ItemsControlReleaseNotes.ItemsSource, 
                     x => x?.SplitString()).DisposeWith(disposables);
 
                 this.OneWayBind(ViewModel, vm => vm.InstalledVersion.Version, v => v.InstalledToolVersion.Text).DisposeWith(disposables);
@@ -50,7 +50,7 @@ namespace DorriTix.Updater.Client.View
 
                 // The installed version is passed as the delete command's parameter.
                 this.BindCommand(ViewModel, vm => vm.Delete, v => v.DeleteButton, 
-                    vmCount => vmCount.InstalledVersion).DisposeWith(disposables);
+                    vm => vm.InstalledVersion).DisposeWith(disposables);
                 // Delete is offered in every state but AvailableForInstall, update only in
                 // AvailableForUpdate, and the version choice only in AvailableForInstall.
                 this.OneWayBind(ViewModel, vm => vm.AppState, v => v.DeleteButton.Visibility,

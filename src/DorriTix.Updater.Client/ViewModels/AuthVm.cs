@@ -80,12 +80,12 @@ public class AuthVm : ReactiveObject
         
     private void StartBrowser(string uri)
     {
-        var sInfo = new ProcessStartInfo
+        var startInfo = new ProcessStartInfo
         {
             UseShellExecute = true,
             FileName = uri
         };
-        var process = new Process { StartInfo = sInfo };
+        var process = new Process { StartInfo = startInfo };
         process.Start();
     }
 }

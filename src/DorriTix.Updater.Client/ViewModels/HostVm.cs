@@ -50,7 +50,7 @@ public partial class HostVm : ReactiveObject
         
         // Stops the pipe server used for the sign-in code, whatever the result.
         authVm.Authorized.Subscribe(_ => AuthCode.StopPipeServer());
-        ManageVm.LogoutCommand.Subscribe(a =>
+        ManageVm.LogoutCommand.Subscribe(_ =>
         {
             // Admin status is read again after logout to refresh the manage button.
             ShowManageButton = userRoleManager.IsCurrentUserAdmin();

@@ -141,7 +141,7 @@ public class ProductVm : ReactiveObject
             return;
         }
 
-        var startInfo = new Process
+        var process = new Process
         {
             StartInfo = new ProcessStartInfo
             {
@@ -149,6 +149,6 @@ public class ProductVm : ReactiveObject
                 FileName = parsedUri.AbsoluteUri
             }
         };
-        startInfo.Start();
+        process.Start();
     }
 }
