@@ -22,9 +22,8 @@ public class ApiManager : IApiManager
 
     public async Task<List<SdkEnums.Role>> GetUserRoles(string searchPattern)
     {
-        var usersResponse = await _serviceProvider.GetServiceOrThrow<ToolsApi>().Users
+        return await _serviceProvider.GetServiceOrThrow<ToolsApi>().Users
             .GetUserRoles(new SearchDataQueryDto {Search = searchPattern });
-        return usersResponse;
     }
 
     public async Task AddRolesToUsers(ICollection<string> emails, string role)
@@ -50,22 +49,19 @@ public class ApiManager : IApiManager
 
     public async Task<IReadOnlyCollection<Dto.Products.ProductDto>> GetProducts()
     {
-        var products = await _serviceProvider.GetServiceOrThrow<ToolsApi>().Products
+        return await _serviceProvider.GetServiceOrThrow<ToolsApi>().Products
             .GetAll();
-        return products;
     }
     public async Task<IReadOnlyCollection<Dto.Addins.AddinDto>> GetAddins()
     {
-        var usersResponse = await _serviceProvider.GetServiceOrThrow<ToolsApi>().Addins
+        return await _serviceProvider.GetServiceOrThrow<ToolsApi>().Addins
             .GetAll();
-        return usersResponse;
     }
 
     public async Task<IReadOnlyCollection<Dto.Versions.VersionDto>> GetVersions(long addinId)
     {
-        var versions = await _serviceProvider.GetServiceOrThrow<ToolsApi>().Addins
+        return await _serviceProvider.GetServiceOrThrow<ToolsApi>().Addins
             .GetVersions(addinId, 0, 200);
-        return versions;
     }
 
     /// <summary>
@@ -84,8 +80,6 @@ public class ApiManager : IApiManager
             throw new Exception("Роль не найдена");
         }
 
-        var roleId = roles.First().Id;
-
-        return roleId;
+        return roles.First().Id;
     }
 }

@@ -24,11 +24,9 @@ public class ToolsScanner : IToolsScanner
         // null.
         if (_toolsRegedit.CheckInstallTool(toolName, null))
         {
-            var toolInstallInfo = new ToolInstallInfo(toolName,
+            return new ToolInstallInfo(toolName,
                 new VersionInfo { Version = _toolsRegedit.GetInstallToolVersion(toolName) },
                 null);
-
-            return toolInstallInfo;
         }
 
         return null;

@@ -37,8 +37,7 @@ public class UserRoleManager : IUserRoleManager
             email = Environment.UserName;
         }
 
-        List<Role> getUserRolesDto =  await _apiManager.GetUserRoles(email);
-        List<Role> roles = getUserRolesDto;
+        List<Role> roles = await _apiManager.GetUserRoles(email);
 
         // An empty role list leaves _userRoles null, so the next call queries the server again.
         if (!roles.Any())

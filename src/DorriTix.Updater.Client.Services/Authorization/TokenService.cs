@@ -58,9 +58,6 @@ public class TokenService
         // yields an empty string.
         const string pattern = @"code=(?<code>.+?)(&|$)";
         var regex = new Regex(pattern);
-        var matches = regex.Match(text);
-        var code = matches.Groups["code"].Value;
-
-        return code;
+        return regex.Match(text).Groups["code"].Value;
     }
 }

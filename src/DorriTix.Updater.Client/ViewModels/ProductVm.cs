@@ -111,7 +111,7 @@ public class ProductVm : ReactiveObject
         // Sorting by AppState first groups tools by state; AutoRefresh re-sorts when a tool's
         // state changes.
         var sortExpressionComparer = SortExpressionComparer<ToolVm>
-            .Ascending(x => (IComparable)x.AppState)
+            .Ascending(x => x.AppState)
             .ThenByAscending(x => x.Name);
 
         _tools.Connect()

@@ -22,11 +22,11 @@ public class ToolVersionApi : IToolVersion
 
 	public Task UploadVersion(long id, CreateUpdateVersionDto versionData, string packagePath)
 	{
-		var mf = CreateContent(versionData, packagePath);
+		var content = CreateContent(versionData, packagePath);
 
 		// The package is posted to "{base}/{id}/versions", so the id refers to the owning add-in,
 		// not to a version.
-		return HttpClientUtils.PostDataAsync(_client, $"{_baseEndpoint}/{id}/versions", mf);
+		return HttpClientUtils.PostDataAsync(_client, $"{_baseEndpoint}/{id}/versions", content);
 	}
 
 	public Task<VersionDto> GetActualVersion(long id)
@@ -52,13 +52,12 @@ public class ToolVersionApi : IToolVersion
 
 	private MultipartFormDataContent CreateContent(CreateUpdateVersionDto versionData, string packagePath)
 	{
-		var mf2 = new MultipartFormDataContent
+		return new MultipartFormDataContent
 		{
 			{ new StringContent(versionData.Number), "Number" },
 			{ new StringContent(versionData.ReleaseNotes), "ReleaseNotes" },
 			{ new StringContent(versionData.Type.ToString()), "Type" },
 			{ new StreamContent(File.OpenRead(packagePath)), "file", Path.GetFileName(packagePath) },
 		};
-		return mf2;
 	}
 }
