@@ -106,7 +106,8 @@ public class ClientTests(ServerFixture server) : IClassFixture<ServerFixture>
         services.GetRequiredService<IToolsLocalObserver>().PreparationToolInstalled.Subscribe(waiting.Add);
 
         var download = tool.Download.Execute(tool.SelectedVersion!).ToTask();
-        await Until(() => waiting.Count > 0);
+        // The install says it waits before it listens for the exit; an exit sent in between is missed.
+        await Until(() => _client.Processes.IsExitWatched);
 
         Assert.False(tool.IsCanExecute);
         Assert.Empty(_client.Installer.Installed);

@@ -79,6 +79,7 @@ public class ProcessesDouble : IProcessesObserver
     public IObservable<AppType> SpecifiedProcessesExited => _exited;
     public void InitializeProcessesObserving() { }
     public bool IsProcessRunning(AppType appType) => Running.Contains(appType);
+    public bool IsExitWatched => _exited.HasObservers;
 
     public void Exit(AppType appType)
     {
